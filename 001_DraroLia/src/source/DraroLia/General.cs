@@ -1,0 +1,7 @@
+namespace DraroLia
+{
+    public class General
+    {
+        public General() { }
+    }
+}

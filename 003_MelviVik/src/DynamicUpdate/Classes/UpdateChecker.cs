@@ -1,0 +1,136 @@
+using System;
+using System.Threading;
+using System.IO;
+using System.Windows.Forms;
+
+using MelviVik.TALLALIN;
+
+namespace MelviVik
+{
+    public partial class UpdateChecker
+    {
+        #region Method
+        public bool UpdateFirmware(bool forceUpdate = false, OnlineMode online_ = null)
+        {
+            waitUpdateFinish = true;
+
+            if (online_ != null)
+                online = online_;
+
+            bool success = true;
+
+            try
+            {
+                if (online != null)
+                {
+                    online.EnableControls(false);
+
+                    ChangeProgressBar("", 0);
+
+                    // Check DynamicUpdate software license validity
+                    ChangeProgressBar("Checking DynamicUpdate software license", 2);   // 2
+                }
+
+                var _cms = new MelviVik.License.LicenseLogic(m_CustomLicenseFilePath);
+                _cms.CheckForValidLicence();
+
+                if (online != null
+                    && online.IgnoreInvalidLicense == false
+                    && _cms.CheckActiveLicence() == false)
+                {
+                    online.p_DelegateUpdateStatus("No valid DynamicUpdate software license! Device will not be updated.");
+                }
+                else
+                {
+                    ChangeProgressBar("", 4);   // 4
+                    var apiUri = "";
+                    var dbDir = "";
+
+                    var extranet = new WebserviceInterface.ExtranetProxy(apiUri, dbDir, APPNAME, true);
+
+                    var request = new GARRALIA.SharedClasses.HardwareUpdateRequest();
+                    m_deviceInfo.firmwareVersionNo = m_checkerFirmwareVersion;
+                    request.deviceInfo = m_deviceInfo;
+
+                    request.requestingSoftwareInfo.softwareCode = GARRALIA.SharedClasses.Enums.SoftwareCode.Checker;
+                    var m_curVersion = MelviVik.Helpers.General.GetAppVersion();
+                    request.requestingSoftwareInfo.versionNo = m_curVersion;
+
+                    request.updatingSoftwareInfo.softwareCode = GARRALIA.SharedClasses.Enums.SoftwareCode.Checker;
+                    request.updatingSoftwareInfo.versionNo = 5;
+
+                    var extranetResponse = extranet.CreateUpdateRequest(request);
+                    success = true;
+
+                    Application.DoEvents();
+
+                    #region Update with images in Checker update folder
+                    if (!TestNetworkConnection())
+                    {
+                        var updateImageLocalPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources\\GARRALIAChecker");
+
+                        success = UpdateFirmwareFile(updateImageLocalPath, success, forceUpdate);
+                    }
+                    #region Update Checker via Network
+                    else
+                    {
+                        if (extranetResponse.status != GARRALIA.SharedClasses.ExtranetResponse.Status.OK)
+                            throw new Exception(extranetResponse.message);
+
+                        var updateResponse = (GARRALIA.SharedClasses.UpdateRequestResponse)extranetResponse.objects[0];
+                        //Extranet response contains update images
+                        if (updateResponse.updateImages.Count != 0)
+                        {
+                            ChangeProgressBar("Update in progress... Please wait!", 6);
+                            var updateFolder = MelviVik.Helpers.General.GetCheckerUpdateFolder();
+
+                            MelviVik.TALLALIN.GARRALIA270UserControl sample = new TALLALIN.GARRALIA270UserControl();
+                            if (sample.UpdatePanel.Controls[0] is OnlineMode)
+                            {
+                                ChangeProgressBar("Update in progress... Please wait!", 8);
+                                MelviVik.TALLALIN.OnlineMode dlu = (MelviVik.TALLALIN.OnlineMode)sample.UpdatePanel.Controls[0];
+                                dlu.ShowMessageBoxes = false;
+
+                                if (dlu.DownloadUpdateImages(updateResponse, updateFolder))
+                                {
+                                    var downloadedImageFilename = updateResponse.updateImages[0].fileName;
+                                    var imagePath = Path.GetFullPath(Path.Combine(updateFolder, downloadedImageFilename));
+                                    var baseFolder = Path.GetFullPath(updateFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                                    if (imagePath.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        updateFolder = imagePath;
+                                        success = UpdateFirmwareFileFromExtranet(updateFolder, success, forceUpdate);
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            ChangeProgressBar("Firmware is up to date", 100);
+                            Console.WriteLine("Firmware is up to date");
+                        }
+                    }
+                    #endregion
+                    #endregion
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            finally
+            {
+                if (online != null)
+                {
+                    online.EnableControls(true);
+                }
+                Thread clear = new Thread(SetProgressBar) { IsBackground = true };
+                clear.Start();
+            }
+
+            waitUpdateFinish = false;
+            return success;
+        }
+		#endregion
+    }
+}

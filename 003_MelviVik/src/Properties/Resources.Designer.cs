@@ -1,0 +1,55 @@
+namespace MelviVik.Properties
+{
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+	internal class Resources
+	{
+		private static global::System.Resources.ResourceManager resourceMan;
+
+		private static global::System.Globalization.CultureInfo resourceCulture;
+
+		internal Resources()
+		{
+		}
+
+		[global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+		internal static global::System.Resources.ResourceManager ResourceManager
+		{
+			get
+			{
+				if (resourceMan == null)
+				{
+					resourceMan = new global::System.Resources.ResourceManager("MelviVik.Properties.Resources", typeof(Resources).Assembly);
+				}
+				return resourceMan;
+			}
+		}
+
+		[global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+		internal static global::System.Globalization.CultureInfo Culture
+		{
+			get { return resourceCulture; }
+			set { resourceCulture = value; }
+		}
+
+		internal static global::System.Drawing.Bitmap AboutGARRALIA
+		{
+			get { return (global::System.Drawing.Bitmap)ResourceManager.GetObject("AboutGARRALIA", resourceCulture); }
+		}
+
+		internal static global::System.Drawing.Bitmap icoNote
+		{
+			get { return (global::System.Drawing.Bitmap)ResourceManager.GetObject("icoNote", resourceCulture); }
+		}
+
+		internal static global::System.Drawing.Bitmap icoRefresh
+		{
+			get { return (global::System.Drawing.Bitmap)ResourceManager.GetObject("icoRefresh", resourceCulture); }
+		}
+
+		internal static global::System.Drawing.Bitmap NormeDex
+		{
+			get { return (global::System.Drawing.Bitmap)ResourceManager.GetObject("NormeDex", resourceCulture); }
+		}
+	}
+}

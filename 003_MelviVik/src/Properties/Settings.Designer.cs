@@ -1,0 +1,38 @@
+namespace MelviVik.Properties
+{
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "14.0.0.0")]
+	internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase
+	{
+		private static Settings defaultInstance = ((Settings)(global::System.Configuration.SettingsBase.Synchronized(new Settings())));
+
+		public static Settings Default
+		{
+			get { return defaultInstance; }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("True")]
+		public bool Extranet_Debug_Trace_Enabled
+		{
+			get { return ((bool)(this["Extranet_Debug_Trace_Enabled"])); }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("UPDATE")]
+		public global::GARRALIA.SharedClasses.Enums.SoftwareCode App_SoftwareCode
+		{
+			get { return ((global::GARRALIA.SharedClasses.Enums.SoftwareCode)(this["App_SoftwareCode"])); }
+		}
+
+		[global::System.Configuration.UserScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("")]
+		public string Input_CheckerCOMPort_DefaultValue
+		{
+			get { return ((string)(this["Input_CheckerCOMPort_DefaultValue"])); }
+			set { this["Input_CheckerCOMPort_DefaultValue"] = value; }
+		}
+	}
+}
