@@ -1,4 +1,4 @@
-namespace NormeDex.TALLALIN
+namespace MelviVik.TALLALIN
 {
     partial class frmKeyUpload
     {

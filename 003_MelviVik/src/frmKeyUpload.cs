@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace NormeDex.TALLALIN
+namespace MelviVik.TALLALIN
 {
     public partial class frmKeyUpload : Form
     {
@@ -77,7 +77,7 @@ namespace NormeDex.TALLALIN
                         IPAdr = txt_UploadIP.Text;
                     }
 
-                    Synchronisation.TransferForm tf = new NormeDex.TALLALIN.Synchronisation.TransferForm(IPAdr, true);
+                    Synchronisation.TransferForm tf = new MelviVik.TALLALIN.Synchronisation.TransferForm(IPAdr, true);
                     tf.UploadKey(KeyBuffer);
                     // Close dialog
                     this.Close();

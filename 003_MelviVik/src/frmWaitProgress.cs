@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace NormeDex.TALLALIN
+namespace MelviVik.TALLALIN
 {
     delegate void LocalDelegateUpdateStatus( object obj );
     delegate void LocalDelegateSetupProgressBar( int min, int max, int value );

@@ -5,11 +5,11 @@ using GARRALIA.SharedClasses.Enums;
  
 namespace GARRALIA.SharedClasses
 {
-    #region "GARRALIA270DeviceInfo"
+    #region "GARRALIADeviceInfo"
     /// <summary>
     /// Class for data validation dependent on sonometer devices (TALLALIN-Series)
     /// </summary>
-    public class GARRALIA270DeviceInfo : EquipmentInfo
+    public class GARRALIADeviceInfo : EquipmentInfo
     {
         #region "private vars"
         private long m_PcbId;
@@ -17,7 +17,7 @@ namespace GARRALIA.SharedClasses
         private int m_PcbNr;
         private int m_ExtranetDeviceId;
         private int m_ExtranetAssignedCompanyId;
-        private int m_DeviceNr;
+        private long m_DeviceNr;
         private DeviceType m_DeviceType;
         private int m_BatchNr;
         private int m_PcbIssue;
@@ -30,13 +30,17 @@ namespace GARRALIA.SharedClasses
         private int m_firmwareVersionNo;
         private int m_webserviceVersionNo;
         private int m_ubootVersionNo;
+        private int m_updatePackageVersionNo;
+        private string m_DeviceComment;
+        private string m_DevicePoNo;
+        private long m_DeviceGARRALIAPoNo;
         #endregion "private vars"
 
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public GARRALIA270DeviceInfo()
+        public GARRALIADeviceInfo()
         {
             m_softwareCode = SoftwareCode.DEVICE2XX;
         }
@@ -111,14 +115,17 @@ namespace GARRALIA.SharedClasses
         public int p_PcbNr { get { return m_PcbNr; } set { m_PcbNr = value; } }
         public int p_ExtranetDeviceId { get { return m_ExtranetDeviceId; } set { m_ExtranetDeviceId = value; } }
         public int p_ExtranetAssignedCompanyId { get { return m_ExtranetAssignedCompanyId; } set { m_ExtranetAssignedCompanyId = value; } }
-        public int p_DeviceNr { get { return m_DeviceNr; } set { m_DeviceNr = value; } }
-        public int p_EquipmentNr { get { return m_DeviceNr; } set { m_DeviceNr = value; } }
+        public long p_DeviceNr { get { return m_DeviceNr; } set { m_DeviceNr = value; } }
+        public long p_EquipmentNr { get { return m_DeviceNr; } set { m_DeviceNr = value; } }
         public DeviceType p_DeviceType { get { return m_DeviceType; } set { m_DeviceType = value; } }
         public int p_PcbIssue { get { return m_PcbIssue; } set { m_PcbIssue = value; } }
         public int p_BatchNr { get { return m_BatchNr; } set { m_BatchNr = value; } }
         public int p_BatchMonth { get { return m_BatchMonth; } set { m_BatchMonth = value; } }
         public int p_BatchYear { get { return m_BatchYear; } set { m_BatchYear = value; } }
         public DateTime p_CalibrationDueDate { get { return m_CalibrationDueDate; } set { m_CalibrationDueDate = value; } }
+        public string p_DeviceComment { get { return m_DeviceComment; } set { m_DeviceComment = value; } }
+        public string p_DevicePoNo { get { return m_DevicePoNo; } set { m_DevicePoNo = value; } }
+        public long p_DeviceGARRALIAPoNo { get { return m_DeviceGARRALIAPoNo; } set { m_DeviceGARRALIAPoNo = value; } }
 
 
 
@@ -153,6 +160,11 @@ namespace GARRALIA.SharedClasses
         /// </summary>
         public int ubootVersionNo { get { return m_ubootVersionNo; } set { m_ubootVersionNo = value; } }
 
+        /// <summary>
+        /// update package version number
+        /// </summary>
+        public int updatePackageVersionNo { get { return m_updatePackageVersionNo; } set { m_updatePackageVersionNo = value; } }
+
 
 
         /// <summary>
@@ -165,7 +177,7 @@ namespace GARRALIA.SharedClasses
         }
         #endregion "public props"
 
-    } // class GARRALIA270DeviceInfo
+    } // class GARRALIADeviceInfo
 
-    #endregion "GARRALIA270DeviceInfo"
+    #endregion "GARRALIADeviceInfo"
 } // namespace GARRALIA.SharedClasses

@@ -34,5 +34,37 @@ namespace MelviVik.Properties
 			get { return ((string)(this["Input_CheckerCOMPort_DefaultValue"])); }
 			set { this["Input_CheckerCOMPort_DefaultValue"] = value; }
 		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("192.168.200.1")]
+		public string Device_GARRALIA2xx_IPAddress
+		{
+			get { return ((string)(this["Device_GARRALIA2xx_IPAddress"])); }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("192.168.210.1")]
+		public string Device_GARRALIA340_IPAddress
+		{
+			get { return ((string)(this["Device_GARRALIA340_IPAddress"])); }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("10.10.10.10")]
+		public string Device_RAPSODYBOX_IPAddress
+		{
+			get { return ((string)(this["Device_RAPSODYBOX_IPAddress"])); }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("ftp3.phpnet.org")]
+		public string FtpTest_Host
+		{
+			get { return ((string)(this["FtpTest_Host"])); }
+		}
 	}
 }

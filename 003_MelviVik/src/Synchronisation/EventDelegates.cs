@@ -1,4 +1,4 @@
-namespace NormeDex.TALLALIN.Synchronisation
+namespace MelviVik.TALLALIN.Synchronisation
 {
     public delegate void DelegateStatusBarText(string s);
     public delegate void DelegateThreadFinished();

@@ -209,7 +209,7 @@ namespace MelviVik
                     threadIsStart = true;
 
                 if (uc.DeviceConnect == MelviVik.TALLALIN.GARRALIA270UserControl.DeviceTypeDetected.CHECKER ||
-                    (uc.DeviceConnect == MelviVik.TALLALIN.GARRALIA270UserControl.DeviceTypeDetected.DEVICE))
+                    (uc.DeviceConnect == MelviVik.TALLALIN.GARRALIA270UserControl.DeviceTypeDetected.GARRALIA2xx))
                 {
                     if (waitUpdateFinish == false && waitScan == false)
                     {

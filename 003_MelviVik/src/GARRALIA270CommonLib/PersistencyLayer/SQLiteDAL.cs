@@ -1,7 +1,6 @@
 using System;
 using System.Data.SQLite;
 using System.Data;
-using Utilities;
 using System.Data.Common;
 
 namespace Persistency.DAL.SQLite

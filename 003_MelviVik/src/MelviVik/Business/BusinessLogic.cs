@@ -1,20 +1,23 @@
 using System;
+using System.IO;
 
 
-namespace NormeDex.Business
+namespace MelviVik.Business
 {
     static class BusinessLogic
     {
-        public static string m_DynamicUpdateFolder = BusinessLogic.GetAllUsersPublicFolder() + @"\Documents\GARRALIA\MelviVik";
-        private static string m_UpdateFolder = BusinessLogic.GetAllUsersPublicFolder() + @"\Documents\GARRALIA\MelviVik\Update";
-        private static string m_LoggerFolder = BusinessLogic.GetAllUsersPublicFolder() + @"\Documents\GARRALIA\MelviVik\Log";
-        private static string m_ProxySettingFileName = BusinessLogic.GetAllUsersPublicFolder() + @"\Documents\GARRALIA\MelviVik\ProxyConfig.xml";
+        public static string m_DynamicUpdateFolder = Path.Combine(BusinessLogic.GetAllUsersPublicFolder(), "Documents", "GARRALIA", "MelviVik");
+        private static string m_UpdateFolder = Path.Combine(m_DynamicUpdateFolder, "Update");
+        private static string m_BackupFolder = Path.Combine(m_DynamicUpdateFolder, "Backup");
+        private static string m_LoggerFolder = Path.Combine(m_DynamicUpdateFolder, "Log");
+        private static string m_ProxySettingFileName = Path.Combine(m_DynamicUpdateFolder, "ProxyConfig.xml");
+        private static string m_OptionsSettingFileName = Path.Combine(m_DynamicUpdateFolder, "OptionsConfig.xml");
 
         public static string GetAllUsersPublicFolder()
         {
             if (Environment.OSVersion.Version.Major > 5)
             {
-                return System.Environment.ExpandEnvironmentVariables("%PUBLIC%");
+                return System.Environment.GetEnvironmentVariable("PUBLIC") ?? System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
             }
             else
             {
@@ -32,6 +35,11 @@ namespace NormeDex.Business
             get { return m_UpdateFolder; }
         }
 
+        public static string p_BackupFolder
+        {
+            get { return m_BackupFolder; }
+        }
+
         public static string p_LoggerFolder
         {
             get { return m_LoggerFolder; }
@@ -40,6 +48,11 @@ namespace NormeDex.Business
         public static string p_ProxySettingFileName
         {
             get { return m_ProxySettingFileName; }
+        }
+
+        public static string p_OptionsSettingFileName
+        {
+            get { return m_OptionsSettingFileName; }
         }
     }
 }

@@ -25,6 +25,7 @@ using MisaRel.Communication.TALLALIN;
 using MisaRel.Communication.TALLALIN.Messages;
 using MelviVik.License;
 using SingletonLogger.Logger;
+using WebserviceInterface;
 
 namespace MelviVik.TALLALIN
 {
@@ -40,7 +41,7 @@ namespace MelviVik.TALLALIN
         private bool m_DisableUsbOnReboot;
         private bool m_ForceUpdate;
         private bool m_ForceUpdateDb;
-        private Range m_ForceUpdateDbIfVersionBetween;
+        private GARRALIA.SharedClasses.Range m_ForceUpdateDbIfVersionBetween;
         private bool m_UpdateDb;
         private bool m_DbUpdated;
         private TransferForm tf;
@@ -135,7 +136,7 @@ namespace MelviVik.TALLALIN
             set { m_ForceUpdateDb = value; }
         }
 
-        public Range ForceUpdateDbIfVersionBetween
+        public GARRALIA.SharedClasses.Range ForceUpdateDbIfVersionBetween
         {
             get { return m_ForceUpdateDbIfVersionBetween; }
             set { m_ForceUpdateDbIfVersionBetween = value; }
@@ -293,7 +294,7 @@ namespace MelviVik.TALLALIN
                 string _ipAddress = main.ipAddress;
 
                 tf = new TransferForm(_ipAddress, !m_ShowMessageBoxes, main.sshCp_OnTransferStart, main.sshCp_OnTransferProgress, main.sshCp_OnTransferEnd);
-                tf.p_DelegateUpdateStatus += new Synchronisation.DelegateUpdateStatus(main.UpdateStatus);
+                tf.p_DelegateUpdateStatus += new DelegateUpdateStatus(main.UpdateStatus);
 
                 p_DelegateUpdateStatus("Checking DynamicUpdate software license.");
                 p_DelegateUpdateProgressBar(m_Progress = 5);
@@ -618,7 +619,7 @@ namespace MelviVik.TALLALIN
 
                 if (tf.FileExistsOnLinux(updatePackageVersionFilePath))
                 {
-                    string targetPath = BusinessLogic.p_DynamicUpdateFolder + "\\updatePackageVersion.log";
+                    string targetPath = Path.Combine(BusinessLogic.p_DynamicUpdateFolder, "updatePackageVersion.log");
                     tf.AddDownloadScpFile(targetPath, updatePackageVersionFilePath);
                     tf.ShowDialog();
 
@@ -747,7 +748,7 @@ namespace MelviVik.TALLALIN
 
                 if (fileExistsOnLinux)
                 {
-                    string targetPath = BusinessLogic.p_DynamicUpdateFolder + "\\device.xml";
+                    string targetPath = Path.Combine(BusinessLogic.p_DynamicUpdateFolder, "device.xml");
                     tf.AddDownloadScpFile(targetPath, deviceInfoFile);
                     tf.ShowDialog();
 
@@ -1246,7 +1247,7 @@ namespace MelviVik.TALLALIN
             {
                 for (int i = 1; i <= noOfTests; i++)
                 {
-                    string savepath = BusinessLogic.p_DynamicUpdateFolder + "\\garralia270app." + i.ToString().PadLeft(3, '0');
+                    string savepath = Path.Combine(BusinessLogic.p_DynamicUpdateFolder, "garralia270app." + i.ToString().PadLeft(3, '0'));
                     string pathName = "/home/garralia270app." + i.ToString().PadLeft(3, '0');
 
                     LogMe("Downloading firmware from device (" + i.ToString() + ")");

@@ -10,7 +10,7 @@ using SingletonLogger.Logger;
 using MelviVik.SystemConfig;
 using MelviVik.Base_Classes;
 
-namespace MelviVik.Update 
+namespace MelviVik.TALLALIN
 {
     class FtpConnection
     {
@@ -32,6 +32,7 @@ namespace MelviVik.Update
         private string m_passwd;
         private string m_remoteFile;
         private string m_localFile;
+        private long m_Filesize;
 
         public FtpConnection(DelegateUpdateProgressBar upb, DelegateSetupProgressBar spb)
 		{
@@ -89,8 +90,7 @@ namespace MelviVik.Update
                 // get the size of the remote file
                 try
                 {
-                    total = ftp.GetFileSize(m_remoteFile);
-                    m_DelegateSetupProgressBar(0, Convert.ToInt32(total), 0);
+                    m_Filesize = total = ftp.GetFileSize(m_remoteFile);
                 }
                 catch (Exception e)
                 {
@@ -139,8 +139,7 @@ namespace MelviVik.Update
                     read = stream.Read(buf, 0, buf.Length);
                     bytes += read;
 
-                    DownloadProgressChangedArgs e = new DownloadProgressChangedArgs(bytes, total);
-                    m_DelegateUpdateProgressBar(e);
+                    m_DelegateUpdateProgressBar((int)(bytes * 100 / total));
                     Application.DoEvents();
                 }
 
@@ -225,6 +224,11 @@ namespace MelviVik.Update
         public bool p_Success
         {
             get { return m_Success; }
+        }
+
+        public long p_Filesize
+        {
+            get { return m_Filesize; }
         }
 
         public int p_Timeout

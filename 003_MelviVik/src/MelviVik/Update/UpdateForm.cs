@@ -9,6 +9,7 @@ using Starksoft.Net.Ftp;
 using System.Diagnostics;
 using GARRALIA.SharedClasses;
 using MelviVik.TALLALIN;
+using WebserviceInterface;
 using System.Reflection;
 using System.Resources;
 using SingletonLogger.Logger;
@@ -21,8 +22,8 @@ namespace MelviVik.Update
     {
         TALLALIN.FtpConnection ftp;
         ExtranetProxyClient m_Extranet;
-        string m_UpdateImageFolder = BLShared.GetAllUsersPublicFolder() + "\\Documents\\GARRALIA\\MelviVik\\Update";
-        ResourceManager _ResManager = new ResourceManager("MelviVik.Update.UpdateStrings", Assembly.GetExecutingAssembly());
+        string m_UpdateImageFolder = Path.Combine(BLShared.GetAllUsersPublicFolder(), "Documents", "GARRALIA", "MelviVik", "Update");
+        ResourceManager _ResManager = new ResourceManager("UltraWave_Suite.UASUpdate.UpdateStrings", Assembly.GetExecutingAssembly());
         
         string m_UpdateImageFile;
         long m_Start;
@@ -44,7 +45,7 @@ namespace MelviVik.Update
             //make the form unresizable
             this.MinimumSize = this.Size;
             this.MaximumSize = this.MinimumSize;
-            m_UpdateImageFile = m_UpdateImageFolder + "\\MelviVikSetup.msi";
+            m_UpdateImageFile = Path.Combine(m_UpdateImageFolder, "MelviVikSetup.msi");
             m_Extranet = new ExtranetProxyClient("", "");
         }
 

@@ -125,7 +125,7 @@ namespace GARRALIA.SharedClasses
                 if (m_AddressLine2 == string.Empty)
                     return m_AddressLine1;
 
-                return m_AddressLine1 + Environment.NewLine + m_AddressLine2;
+                return m_AddressLine1 + System.Environment.NewLine + m_AddressLine2;
             }
         }
 

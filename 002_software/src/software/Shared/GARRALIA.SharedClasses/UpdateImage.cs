@@ -59,6 +59,7 @@ namespace GARRALIA.SharedClasses
                     case UpdateImageType.KERNEL:
                         return "uImage";
                     case UpdateImageType.PROG:
+                    case UpdateImageType.NetworkInterface:
                         // strip off .extension
                         int posDot = m_fileName.LastIndexOf('.');
                         return posDot < 0 ? m_fileName : m_fileName.Remove(posDot);
@@ -111,6 +112,7 @@ namespace GARRALIA.SharedClasses
                 {
                     case UpdateImageType.FIRMWARE:
                     case UpdateImageType.PROG:
+                    case UpdateImageType.NetworkInterface:
                         return "/sbin/";
                     case UpdateImageType.KERNEL:
                     case UpdateImageType.FPGA:
@@ -122,6 +124,9 @@ namespace GARRALIA.SharedClasses
                     case UpdateImageType.TAR:
                     case UpdateImageType.DB:
                     case UpdateImageType.SDTUP:
+                    case UpdateImageType.Scripts:
+                    case UpdateImageType.EthernetFirmware:
+                    case UpdateImageType.GARRALIA340_RND:
                         return "/home/";
                     default:
                         throw new Exception("Unhandled image type (" + m_imageType + ") in targetFilePath!");

@@ -11,7 +11,6 @@ using System.Management;
 using MelviVik.Properties;
 using Infragistics.Win.Misc;
 using GARRALIA2xxDriverInstallation.Translation;
-using GARRALIA.SharedClasses.Communication.SSH;
 using MelviVik.Business;
 using System.Security.Principal;
 

@@ -5,76 +5,15 @@ using System.Net.Sockets;
 using System.Collections;
 using System.IO;
 using SingletonLogger.Logger;
+using FSM.DotNetSSH;
 
-namespace NormeDex.TALLALIN.Synchronisation.Base
+namespace MelviVik.TALLALIN.Synchronisation.Base
 {
-	internal class TransferInfo
-	{
-		#region fields
-
-		private string m_localPath;
-		private string m_remotePath;
-		private int m_filesize;
-		private Direction m_direction;
-
-		#endregion
-
-		#region constructors
-
-		public TransferInfo(string localPath, string remotePath, int size, Direction dir)
-		{
-			m_localPath = localPath;
-			m_remotePath = remotePath;
-			m_filesize = size;
-			m_direction = dir;
-		}
-
-		#endregion
-
-		#region enums
-
-		public enum Direction
-		{
-			Download,
-			Upload,
-			Process,
-			Copy,
-			Command
-		};
-
-		#endregion
-		#region properties
-
-		public string p_localPath
-		{
-			get { return m_localPath; }
-			set { m_localPath = value; }
-		}
-
-		public string p_remotePath
-		{
-			get { return m_remotePath; }
-			set { m_remotePath = value; }
-		}
-
-		public int p_filesize
-		{
-			get { return m_filesize; }
-			set { m_filesize = value; }
-		}
-
-		public Direction p_direction
-		{
-			get { return m_direction; }
-			set { m_direction = value; }
-		}
-
-		#endregion
-	}
-
 	internal class FileTransfer
 	{
 		private const int m_REMOTEPORT = 3491;
+		private const string m_SSHUSER = "root";
+		private const string m_SSHPASSWORD = "<GARRALIA2XX_SSH_PASSWORD>";
 
 		// Data stream
 		private byte[] data = new byte[1024];
@@ -86,13 +25,20 @@ namespace NormeDex.TALLALIN.Synchronisation.Base
 		private Messages m_tm;
 		private string m_ipAddress;
 		ArrayList m_filelist;
+		private FileTransferEvent m_remoteHostActionStart;
+		private FileTransferEvent m_remoteHostActionProgress;
+		private FileTransferEvent m_remoteHostActionEnd;
 
 		#region constructor
 
 		public FileTransfer(ManualResetEvent eventStop, ManualResetEvent eventStopped,
-					TransferForm form, string ipAddress)
+					FileTransferEvent remoteHostActionStart, FileTransferEvent remoteHostActionProgress,
+					FileTransferEvent remoteHostActionEnd, TransferForm form, string ipAddress)
 		{
 			m_EventStop = eventStop;
+			m_remoteHostActionStart = remoteHostActionStart;
+			m_remoteHostActionProgress = remoteHostActionProgress;
+			m_remoteHostActionEnd = remoteHostActionEnd;
 			m_EventStopped = eventStopped;
 			m_form = form;
 			m_tm = new Messages();
@@ -103,34 +49,83 @@ namespace NormeDex.TALLALIN.Synchronisation.Base
 
 		#region methods
 
-		public void AddUploadFile(string localFile, string remoteFile)
+		public void AddUploadScpFile(string localFile, string remoteFile)
 		{
-			TransferInfo file = new TransferInfo(localFile, remoteFile, 0, TransferInfo.Direction.Upload);
+			TransferInfo file = new TransferInfo(localFile, remoteFile, 0, TransferInfo.Direction.UploadScp, false);
 			m_filelist.Add(file);
 		}
 
-		public void AddDownloadFile(string localFile, string remoteFile)
+		public void AddDownloadScpFile(string localFile, string remoteFile)
 		{
-			TransferInfo file = new TransferInfo(localFile, remoteFile, 0, TransferInfo.Direction.Download);
+			TransferInfo file = new TransferInfo(localFile, remoteFile, 0, TransferInfo.Direction.DownloadScp, false);
 			m_filelist.Add(file);
 		}
 
 		public void AddProcess(string procesName)
 		{
-			TransferInfo file = new TransferInfo(procesName, null, 0, TransferInfo.Direction.Process);
+			TransferInfo file = new TransferInfo(procesName, null, 0, TransferInfo.Direction.Process, false);
+			m_filelist.Add(file);
+		}
+
+		public void AddProcessScp(string procesName)
+		{
+			TransferInfo file = new TransferInfo(procesName, null, 0, TransferInfo.Direction.ProcessScp, false);
+			m_filelist.Add(file);
+		}
+
+		public void AddGARRALIA270StopCommand()
+		{
+			TransferInfo file = new TransferInfo("/sbin/garralia270stop", null, 0, TransferInfo.Direction.GARRALIA270Stop, false);
 			m_filelist.Add(file);
 		}
 
 		public void AddCommand(string commandName)
 		{
-			TransferInfo file = new TransferInfo(commandName, null, 0, TransferInfo.Direction.Command);
+			TransferInfo file = new TransferInfo(commandName, null, 0, TransferInfo.Direction.Command, false);
+			m_filelist.Add(file);
+		}
+
+		public void AddCommandScp(string commandName, bool runInBackground, bool suppressLoggingOutput)
+		{
+			TransferInfo file = new TransferInfo(commandName, null, 0, TransferInfo.Direction.CommandScp, runInBackground, suppressLoggingOutput);
+			m_filelist.Add(file);
+		}
+
+		public void AddSystemCommandScp(string commandName, bool runInBackground)
+		{
+			TransferInfo file = new TransferInfo(commandName, null, 0, TransferInfo.Direction.SystemCommandScp, runInBackground);
 			m_filelist.Add(file);
 		}
 
 		public void AddCopyTask(string localFile, string remoteFile)
 		{
-			TransferInfo file = new TransferInfo(localFile, remoteFile, 0, TransferInfo.Direction.Copy);
+			TransferInfo file = new TransferInfo(localFile, remoteFile, 0, TransferInfo.Direction.Copy, false);
 			m_filelist.Add(file);
+		}
+
+		public void AddCopyScpTask(string localFile, string remoteFile)
+		{
+			TransferInfo file = new TransferInfo(localFile, remoteFile, 0, TransferInfo.Direction.CopyScp, false);
+			m_filelist.Add(file);
+		}
+
+		/// <summary>
+		/// Asks the device over SSH whether a file exists.
+		/// </summary>
+		public bool FileExistsOnLinux(string fileName)
+		{
+			string stdout = string.Empty;
+			string stderr = string.Empty;
+			SshExec ssh = new SshExec(m_ipAddress, m_SSHUSER, m_SSHPASSWORD);
+			try
+			{
+				ssh.Connect();
+				return ssh.RunCommand("test -f " + fileName, ref stdout, ref stderr) == 0;
+			}
+			finally
+			{
+				ssh.Close();
+			}
 		}
 
 		public void ClearFiles()
@@ -161,20 +156,44 @@ namespace NormeDex.TALLALIN.Synchronisation.Base
 							{
 								Log.Instance.LogMsg(string.Format("Transfer test #{0} of file {1}.", teller, item.p_remotePath), Log.Level.DEBUG);
 								Log.Instance.LogMsg(string.Format("Transfer attempt #{0} of file {1}.", tries, item.p_remotePath), Log.Level.DEBUG);
-								OpenConnection(m_ipAddress);
+								if (item.p_direction == TransferInfo.Direction.Process || item.p_direction == TransferInfo.Direction.Copy
+									|| item.p_direction == TransferInfo.Direction.Command)
+								{
+									OpenConnection(m_ipAddress);
+								}
 								
 								switch (item.p_direction)
 								{
-									case TransferInfo.Direction.Download:
+									case TransferInfo.Direction.DownloadScp:
 									{
 										ReportProcessInfo(string.Format("downloading remote file {0} to locale file {1}", item.p_remotePath, item.p_localPath));
-										DownloadFile(item.p_localPath, item.p_remotePath);
+										ScpTransferFile(item.p_localPath, item.p_remotePath, false);
 										break;
 									}
-									case TransferInfo.Direction.Upload:
+									case TransferInfo.Direction.UploadScp:
 									{
 										ReportProcessInfo(string.Format("uploading local file {0} to remote file {1}", item.p_localPath, item.p_remotePath));
-										UploadFile(item.p_localPath, item.p_remotePath);
+										ScpTransferFile(item.p_localPath, item.p_remotePath, true);
+										break;
+									}
+									case TransferInfo.Direction.ProcessScp:
+									{
+										ReportProcessInfo(string.Format("stopping proces {0}", item.p_localPath));
+										RunSshCommand("killall " + item.p_localPath, false, false);
+										break;
+									}
+									case TransferInfo.Direction.GARRALIA270Stop:
+									case TransferInfo.Direction.CommandScp:
+									case TransferInfo.Direction.SystemCommandScp:
+									{
+										ReportProcessInfo(string.Format("running command {0}", item.p_localPath));
+										RunSshCommand(item.p_localPath, item.p_runInBackground, item.p_suppressLoggingOutput);
+										break;
+									}
+									case TransferInfo.Direction.CopyScp:
+									{
+										ReportProcessInfo(string.Format("copy file {0} to {1}", item.p_localPath, item.p_remotePath));
+										RunSshCommand("cp " + item.p_localPath + " " + item.p_remotePath, false, false);
 										break;
 									}
 									case TransferInfo.Direction.Process:
@@ -276,6 +295,10 @@ namespace NormeDex.TALLALIN.Synchronisation.Base
 
 		private void CloseConnection()
 		{
+			if (client == null)
+			{
+				return;
+			}
 			try
 			{
 				if (client.Connected)
@@ -993,6 +1016,60 @@ namespace NormeDex.TALLALIN.Synchronisation.Base
 			finally
 			{
 				CloseConnection();
+			}
+		}
+
+		/// <summary>
+		/// Copies a file to (upload) or from the device by SCP, reporting through the transfer callbacks.
+		/// </summary>
+		private void ScpTransferFile(string localFile, string remoteFile, bool upload)
+		{
+			Scp scp = new Scp(m_ipAddress, m_SSHUSER, m_SSHPASSWORD);
+			if (m_remoteHostActionStart != null)
+				scp.OnTransferStart += m_remoteHostActionStart;
+			if (m_remoteHostActionProgress != null)
+				scp.OnTransferProgress += m_remoteHostActionProgress;
+			if (m_remoteHostActionEnd != null)
+				scp.OnTransferEnd += m_remoteHostActionEnd;
+			try
+			{
+				scp.Connect();
+				if (upload)
+					scp.Put(localFile, remoteFile);
+				else
+					scp.Get(remoteFile, localFile);
+			}
+			finally
+			{
+				scp.Close();
+			}
+			ReportProcessInfo(upload ? "File synchronisation completed." : "received file successfully.");
+		}
+
+		/// <summary>
+		/// Runs a command on the device over SSH; a command in the background is not waited for.
+		/// </summary>
+		private void RunSshCommand(string command, bool runInBackground, bool suppressLoggingOutput)
+		{
+			string stdout = string.Empty;
+			string stderr = string.Empty;
+			SshExec ssh = new SshExec(m_ipAddress, m_SSHUSER, m_SSHPASSWORD);
+			try
+			{
+				ssh.Connect();
+				int exitCode = ssh.RunCommand(runInBackground ? "nohup " + command + " > /dev/null 2>&1 < /dev/null &" : command, ref stdout, ref stderr);
+				if (!suppressLoggingOutput)
+				{
+					Log.Instance.LogMsg(string.Format("'{0}' returned {1}: {2}{3}", command, exitCode, stdout, stderr), Log.Level.DEBUG);
+				}
+				if (exitCode != 0)
+				{
+					throw new Exception(string.Format("Command '{0}' failed ({1}): {2}", command, exitCode, stderr));
+				}
+			}
+			finally
+			{
+				ssh.Close();
 			}
 		}
 

@@ -137,7 +137,7 @@ namespace MelviVik.XML
         /// <summary>
         /// The default device connection file.
         /// </summary>
-        public static string m_FileName = BusinessLogic.GetAllUsersPublicFolder() 
-            + "\\Documents\\GARRALIA\\MelviVik\\deviceConnection.xml";
+        public static string m_FileName = Path.Combine(BusinessLogic.p_DynamicUpdateFolder,
+            "deviceConnection.xml");
     }
 }

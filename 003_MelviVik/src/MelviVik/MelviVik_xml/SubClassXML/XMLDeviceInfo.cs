@@ -34,7 +34,7 @@ namespace MelviVik.XML
         private string m_eqNrTag = "EqNr";
 
         public XMLDeviceInfo()
-            : base(BusinessLogic.p_DynamicUpdateFolder + "\\device.xml", "DeviceInformation")
+            : base(Path.Combine(BusinessLogic.p_DynamicUpdateFolder, "device.xml"), "DeviceInformation")
         { }
         public XMLDeviceInfo(string filename)
             : base(filename, "DeviceInformation")

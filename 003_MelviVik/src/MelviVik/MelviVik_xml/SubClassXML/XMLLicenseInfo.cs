@@ -25,8 +25,8 @@ namespace MelviVik.XML
         /// Default base license parameter file.
         /// </summary>
         public XMLLicenseInfo()
-            : base(XMLLicenseInfo.m_AllUsersPublicFolder
-            + "\\Documents\\GARRALIA\\MelviVik\\license.xml")
+            : base(Path.Combine(XMLLicenseInfo.m_AllUsersPublicFolder,
+            "Documents", "GARRALIA", "MelviVik", "license.xml"))
         {
             this.m_additionalNote = "Licence information";
         }

@@ -16,7 +16,7 @@ namespace MelviVik.XML
         /// The file name of the XML file.
         /// Loading and saving the XML from/to this file.
         /// </summary>
-        private string m_configFileName = BusinessLogic.GetAllUsersPublicFolder() + "\\Documents\\GARRALIA\\MelviVik\\default.xml";
+        private string m_configFileName = Path.Combine(BusinessLogic.p_DynamicUpdateFolder, "default.xml");
         /// <summary>
         /// An XML string instead of a filename.
         /// </summary>

@@ -1,4 +1,4 @@
-namespace NormeDex.Business
+namespace MelviVik.Business
 {
     partial class LicenceForm
     {

@@ -1,9 +1,9 @@
-using NormeDex.XML;
+using MelviVik.XML;
 using System;
 using System.Windows.Forms;
-using NormeDex.License;
+using MelviVik.License;
 
-namespace NormeDex.Business
+namespace MelviVik.Business
 {
     public partial class LicenceForm : Form
     {

@@ -40,6 +40,11 @@ namespace MelviVik.TALLALIN.Synchronisation
 		public DelegateUpdateStatus m_DelegateUpdateStatus;
 		FileTransfer m_fileTransfer;
 
+		public TransferForm(string ipAddress, bool HideMode)
+			: this(ipAddress, HideMode, null, null, null)
+		{
+		}
+
 		public TransferForm(string ipAddress, bool HideMode, FileTransferEvent remoteHostActionStart,  FileTransferEvent remoteHostActionProgress, FileTransferEvent remoteHostActionEnd)
 		{
 			//
@@ -52,6 +57,7 @@ namespace MelviVik.TALLALIN.Synchronisation
 			m_DelegateUpdateProgressBar = new DelegateUpdateProgressBar(this.UpdateProgressBar);
 			m_DelegateThreadFinished = new DelegateThreadFinished(this.ThreadFinished);
 			m_DelegateProcessInfo = new DelegateProcessInfo(this.ProcessInfo);
+			m_DelegateStatusBarText = new DelegateStatusBarText(this.StatusBarText);
 			m_EventStopThread = new System.Threading.ManualResetEvent(false);
 			m_EventThreadStopped = new System.Threading.ManualResetEvent(false);
 			m_RemoteIP = ipAddress;
@@ -203,7 +209,8 @@ namespace MelviVik.TALLALIN.Synchronisation
 					MessageBox.Show(lbl_Status.Text);
 
 				Log.Instance.LogMsg(lbl_Status.Text, Log.Level.ERROR);
-				p_DelegateUpdateStatus(lbl_Status.Text);
+				if (p_DelegateUpdateStatus != null)
+					p_DelegateUpdateStatus(lbl_Status.Text);
 
 			}
 			// Close form
