@@ -1,9 +1,8 @@
 // Stand-in for Starksoft.Net.Ftp and Starksoft.Net.Proxy, the FTP client library the program
 // was built against (not served by any registry). Only the members the program calls,
-// handing the work on to .NET's FtpWebRequest.
+// handing the work on to the FluentFTP package.
 using System;
 using System.IO;
-using System.Net;
 
 namespace Starksoft.Net.Ftp
 {
@@ -21,9 +20,7 @@ namespace Starksoft.Net.Ftp
 
     public class FtpClient
     {
-        private NetworkCredential m_credentials;
-        private string m_directory = "/";
-        private FtpWebRequest m_request;
+        private FluentFTP.FtpClient m_client;
 
         public FtpClient()
         {
@@ -39,82 +36,53 @@ namespace Starksoft.Net.Ftp
 
         public bool IsConnected
         {
-            get { return m_credentials != null; }
+            get { return m_client != null && m_client.IsConnected; }
         }
 
-        /// <summary>
-        /// Logs in; the server is asked for the current folder so that a wrong host or login fails here.
-        /// </summary>
         public void Open(string user, string password)
         {
-            m_credentials = new NetworkCredential(user, password);
-            try
-            {
-                Send(WebRequestMethods.Ftp.PrintWorkingDirectory, "/").Close();
-            }
-            catch
-            {
-                m_credentials = null;
-                throw;
-            }
+            m_client = new FluentFTP.FtpClient(Host, user, password, Port);
+            m_client.Config.DataConnectionType = DataTransferMode == TransferMode.Passive ? FluentFTP.FtpDataConnectionType.PASV : FluentFTP.FtpDataConnectionType.PORT;
+            m_client.Config.DownloadDataType = FileTransferType == TransferType.Binary ? FluentFTP.FtpDataType.Binary : FluentFTP.FtpDataType.ASCII;
+            m_client.Config.ReadTimeout = TransferTimeout;
+            m_client.Config.DataConnectionReadTimeout = TransferTimeout;
+            m_client.Connect();
         }
 
         public void ChangeDirectory(string path)
         {
-            string directory = path.EndsWith("/") ? path : path + "/";
-            Send(WebRequestMethods.Ftp.ListDirectory, directory).Close();
-            m_directory = directory;
+            m_client.SetWorkingDirectory(path);
         }
 
         public long GetFileSize(string file)
         {
-            using (FtpWebResponse response = Send(WebRequestMethods.Ftp.GetFileSize, m_directory + file))
+            long size = m_client.GetFileSize(file);
+            if (size < 0)
             {
-                return response.ContentLength;
+                throw new IOException("The server has no file " + file + ".");
             }
+            return size;
         }
 
         public void GetFile(string file, Stream outStream, bool restart)
         {
-            using (FtpWebResponse response = Send(WebRequestMethods.Ftp.DownloadFile, m_directory + file))
-            using (Stream stream = response.GetResponseStream())
+            if (!m_client.DownloadStream(outStream, file))
             {
-                stream.CopyTo(outStream);
+                throw new IOException("The download of " + file + " failed.");
             }
         }
 
         public void Close()
         {
-            m_credentials = null;
+            m_client.Disconnect();
         }
 
+        /// <summary>
+        /// Ends a transfer in progress by closing the connection.
+        /// </summary>
         public void Abort()
         {
-            FtpWebRequest request = m_request;
-            if (request != null)
-            {
-                request.Abort();
-            }
-            m_credentials = null;
-        }
-
-        private FtpWebResponse Send(string method, string path)
-        {
-            if (m_credentials == null)
-            {
-                throw new InvalidOperationException("Not connected.");
-            }
-            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new UriBuilder("ftp", Host, Port, path).Uri);
-            request.Method = method;
-            request.Credentials = m_credentials;
-            request.UseBinary = FileTransferType == TransferType.Binary;
-            request.UsePassive = DataTransferMode == TransferMode.Passive;
-            request.Timeout = TransferTimeout;
-            request.ReadWriteTimeout = TransferTimeout;
-            request.KeepAlive = false;
-            request.Proxy = null;
-            m_request = request;
-            return (FtpWebResponse)request.GetResponse();
+            m_client.Dispose();
         }
     }
 }

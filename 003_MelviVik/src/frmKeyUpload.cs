@@ -37,7 +37,7 @@ namespace MelviVik.TALLALIN
                     // check: USB or custom address?
                     if (btn_USB.Checked)
                     {
-                        IPAdr = "192.168.200.1";    // use USB interface always for key-upload
+                        IPAdr = Properties.Settings.Default.Device_GARRALIA2xx_IPAddress;    // use USB interface always for key-upload
                     }
                     else
                     {

@@ -4,19 +4,42 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
 namespace MelviVik.Tests
 {
     /// <summary>
-    /// Gives every test run its own data folder ($PUBLIC) before the program's folders are first read.
+    /// Gives every test run its own data folder ($PUBLIC) before the program's folders are first read,
+    /// and points the program's device and server addresses at the stand-ins (Mono reads the settings
+    /// from the test host's configuration, not from this assembly's App.config).
     /// </summary>
     static class TestEnv
     {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
+        {
+            Properties.Settings settings = Properties.Settings.Default;
+            settings["Device_GARRALIA2xx_IPAddress"] = "127.0.0.2";
+            settings["Device_GARRALIA340_IPAddress"] = "127.0.0.3";
+            settings["Device_RAPSODYBOX_IPAddress"] = "127.0.0.4";
+            settings["FtpTest_Host"] = "127.0.0.1";
+            settings["Input_CheckerCOMPort_DefaultValue"] = "/tmp/melvivik-checker";
+            Directory.CreateDirectory(PublicFolder);
+        }
+
         public static readonly string PublicFolder = Path.Combine(Path.GetTempPath(), "melvivik-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
 
         static TestEnv()
         {
             Directory.CreateDirectory(PublicFolder);
             Environment.SetEnvironmentVariable("PUBLIC", PublicFolder);
+            SingletonLogger.Logger.Log.Instance.RegisterObserver(new SingletonLogger.Logger.FileLogger(Path.Combine(DataFolder, "Log")));
         }
 
         public static string DataFolder

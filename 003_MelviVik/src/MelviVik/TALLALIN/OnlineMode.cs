@@ -587,7 +587,7 @@ namespace MelviVik.TALLALIN
         private void GARRALIA340DeviceUdpdateComplete()
         {
             Thread.Sleep(200);
-            if (!main.isDeviceConnected("192.168.210.1", "<device-root-password>", "root"))
+            if (!main.isDeviceConnected(Properties.Settings.Default.Device_GARRALIA340_IPAddress, "<device-root-password>", "root"))
             {
                 p_DelegateUpdateStatus(String.Format("GARRALIA340 update completed! Power ON the device."));
             }
@@ -601,7 +601,7 @@ namespace MelviVik.TALLALIN
 
         private string GetDeviceXmlPath()
         {
-            if (main.ipAddress == "192.168.210.1")
+            if (main.ipAddress == Properties.Settings.Default.Device_GARRALIA340_IPAddress)
             {
                 return "/var/garralia280info/sdtappInfo.xml";
             }
@@ -705,7 +705,7 @@ namespace MelviVik.TALLALIN
                 try
                 {
 
-                    if (main.isDeviceConnected("192.168.210.1", "<device-root-password>", "root"))
+                    if (main.isDeviceConnected(Properties.Settings.Default.Device_GARRALIA340_IPAddress, "<device-root-password>", "root"))
                     {
                         if (tsc != null)
                             tsc.SetResult(true);
@@ -871,7 +871,7 @@ namespace MelviVik.TALLALIN
                 deviceInfo.ubootVersionNo = i;
             }
 
-            if (ipAddress == "192.168.210.1")
+            if (ipAddress == Properties.Settings.Default.Device_GARRALIA340_IPAddress)
             {
                 deviceInfo.p_DeviceType = DeviceType.GARRALIA340_RND;
                 deviceInfo.updatePackageVersionNo = GetDeviceUpdatePackageVersion(ipAddress);
@@ -1042,10 +1042,11 @@ namespace MelviVik.TALLALIN
                 {
                     if (updateImage.imageType != UpdateImageType.DataBaseFile || UpdateDb)
                     {
-                        if (updateImageLocalPath == string.Empty)
-                            updateImageLocalPath = Path.Combine(BusinessLogic.p_UpdateFolder, updateImage.id.ToString());
+                        string imageLocalPath = updateImageLocalPath;
+                        if (imageLocalPath == string.Empty)
+                            imageLocalPath = Path.Combine(BusinessLogic.p_UpdateFolder, updateImage.id.ToString());
 
-                        string fullUpdateImagePath = Path.Combine(updateImageLocalPath, updateImage.fileName);
+                        string fullUpdateImagePath = Path.Combine(imageLocalPath, updateImage.fileName);
 
                         if (EnableUpdateImageFtpCaching && File.Exists(fullUpdateImagePath))
                         {
@@ -1053,9 +1054,9 @@ namespace MelviVik.TALLALIN
                         }
                         else
                         {
-                            if (!Directory.Exists(updateImageLocalPath))
+                            if (!Directory.Exists(imageLocalPath))
                             {
-                                Directory.CreateDirectory(updateImageLocalPath);
+                                Directory.CreateDirectory(imageLocalPath);
                             }
 
                             FtpConnection ftpConnection = new FtpConnection(m_DelegateUpdateProgressBar, m_DelegateSetupProgressBar);
@@ -1464,7 +1465,7 @@ namespace MelviVik.TALLALIN
             try
             {
                 KeyBitInfo ki = new KeyBitInfo();
-                DigitalMessageTransfer dMt = new DigitalMessageTransfer("192.168.200.1");
+                DigitalMessageTransfer dMt = new DigitalMessageTransfer(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress);
                 dMt.ReadKeyBitInformation(ki);
                 MessageBox.Show(ki.p_KeyBit[20].ToString(), "Webservice key enabled");
 

@@ -38,7 +38,7 @@ namespace MelviVik.TALLALIN
         #endregion
         #region Private properties
         private FtpConnection ftp;
-        private String USB_IP = "192.168.200.1";
+        private String USB_IP = Settings.Default.Device_GARRALIA2xx_IPAddress;
         private const int GARRALIA_SERIAL_DATA_SIZE = 256;
         string m_MyDocFolder = BusinessLogic.GetAllUsersPublicFolder();
         uint[] ID128 = new uint[4];
@@ -178,7 +178,7 @@ namespace MelviVik.TALLALIN
             {
                 if (checkerUpdater == null)
                 {
-                    USB_IP = "192.168.200.1";
+                    USB_IP = Settings.Default.Device_GARRALIA2xx_IPAddress;
                     deviceConnect = DeviceTypeDetected.NoDevice;
                     EnableBtnUpdateDevice = false;
                     SetEnabledBtnUpdateDevice();
@@ -199,21 +199,21 @@ namespace MelviVik.TALLALIN
             {
                 if (DeviceConnect != DeviceTypeDetected.CHECKER || checkerUpdater != null && !checkerUpdater.waitUpdateFinish)
                 {
-                    if (isDeviceConnected("192.168.200.1", "<GARRALIA2XX_SSH_PASSWORD>", "root"))
+                    if (isDeviceConnected(Settings.Default.Device_GARRALIA2xx_IPAddress, "<GARRALIA2XX_SSH_PASSWORD>", "root"))
                     {
-                        USB_IP = "192.168.200.1";
+                        USB_IP = Settings.Default.Device_GARRALIA2xx_IPAddress;
                         deviceConnect = DeviceTypeDetected.GARRALIA2xx;
                         EnableBtnUpdateDevice = true;
                     }
-                    else if (isDeviceConnected("192.168.210.1", "<GARRALIA340_SSH_PASSWORD>", "root"))
+                    else if (isDeviceConnected(Settings.Default.Device_GARRALIA340_IPAddress, "<GARRALIA340_SSH_PASSWORD>", "root"))
                     {
-                        USB_IP = "192.168.210.1";
+                        USB_IP = Settings.Default.Device_GARRALIA340_IPAddress;
                         deviceConnect = DeviceTypeDetected.GARRALIA340;
                         EnableBtnUpdateDevice = true;
                     }
-                    else if (isDeviceConnected("10.10.10.10", "<RAPSODYBOX_SSH_PASSWORD>", "pi"))
+                    else if (isDeviceConnected(Settings.Default.Device_RAPSODYBOX_IPAddress, "<RAPSODYBOX_SSH_PASSWORD>", "pi"))
                     {
-                        USB_IP = "10.10.10.10";
+                        USB_IP = Settings.Default.Device_RAPSODYBOX_IPAddress;
                         deviceConnect = DeviceTypeDetected.RAPSODYBOX;
                         EnableBtnUpdateDevice = true;
                     }
@@ -237,7 +237,7 @@ namespace MelviVik.TALLALIN
                     }
                     else
                     {
-                        USB_IP = "192.168.200.1";
+                        USB_IP = Settings.Default.Device_GARRALIA2xx_IPAddress;
                         deviceConnect = DeviceTypeDetected.NoDevice;
                         EnableBtnUpdateDevice = false;
                     }
@@ -375,7 +375,7 @@ namespace MelviVik.TALLALIN
                     new DelegateUpdateProgressBar(UpdateProgressBar),
                     new DelegateSetupProgressBar(SetupProgressBar));
 
-                ftp.SetupFTPParameters("ftp3.phpnet.org", "<FTP_USER>", "<FTP_PASSWORD>");
+                ftp.SetupFTPParameters(Settings.Default.FtpTest_Host, "<FTP_USER>", "<FTP_PASSWORD>");
                 Log.Instance.LogMsg(string.Format("using timeout {0}ms", ftp.p_Timeout), Log.Level.DEBUG);
                 Log.Instance.LogMsg(string.Format("downloading file {0} path {1}.", FILENAME, SOURCE_DIR), Log.Level.DEBUG);
 
