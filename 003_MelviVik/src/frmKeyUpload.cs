@@ -25,13 +25,13 @@ namespace MelviVik.TALLALIN
                     int length = (int)reader.BaseStream.Length;
                     KeyBuffer = reader.ReadBytes(length);
                 }
-                if (KeyBuffer.Length < 120)
-                {
-                    throw new Exception("Key size too small. File probably corrupt.\n");
-                }
-
                 try
                 {
+                    if (KeyBuffer.Length < 120)
+                    {
+                        throw new Exception("Key size too small. File probably corrupt.\n");
+                    }
+
                     string IPAdr;
 
                     // check: USB or custom address?

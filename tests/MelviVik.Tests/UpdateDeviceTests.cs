@@ -69,6 +69,32 @@ namespace MelviVik.Tests
         }
 
         [Fact]
+        public void UpdateDeviceUploadsNothingWhenNoImageIsNewerOrTheDeviceIsUnreachable()
+        {
+            string marker = Guid.NewGuid().ToString("N");
+            Catalogue(Image(104, "DEVICE2XX", "FIRMWARE", 905, "garralia270app", Encoding.ASCII.GetBytes(marker + new string('#', 200))));
+
+            using (GARRALIA270UserControl control = new GARRALIA270UserControl(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, null))
+            {
+                OnlineMode online = DeviceScreen(control);
+                online.IgnoreInvalidLicense = true;
+                online.Btn_UpdateDevice.PerformClick();
+
+                Assert.Equal("Device 1001 is up to date.", control.lbl_UpdateStatus.Text);
+                Assert.DoesNotContain(marker, File.ReadAllText(DeviceRoot + "/usr/sbin/garralia270app"));
+            }
+
+            using (GARRALIA270UserControl control = new GARRALIA270UserControl("127.0.0.9", null))
+            {
+                OnlineMode online = DeviceScreen(control);
+                online.IgnoreInvalidLicense = true;
+                online.Btn_UpdateDevice.PerformClick();
+
+                Assert.StartsWith("An error occurred while updating the device. Could not connect to the device.", control.lbl_UpdateStatus.Text);
+            }
+        }
+
+        [Fact]
         public void UpdateDeviceStopsWithoutAValidLicence()
         {
             using (GARRALIA270UserControl control = new GARRALIA270UserControl(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, null))

@@ -97,6 +97,7 @@ namespace SingletonLogger.Logger
             {
                 text.Text = reader.ReadToEnd();
             }
+            text.Select(text.TextLength, 0);
             viewer.Controls.Add(text);
             viewer.Show();
         }

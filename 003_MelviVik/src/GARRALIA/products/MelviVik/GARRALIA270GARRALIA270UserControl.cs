@@ -616,7 +616,7 @@ namespace MelviVik.TALLALIN
         {
             SearchComPort = search;
             Thread.Sleep(50);
-            RefreshLabel(Labels.ComPortSearching);
+            RefreshLabel(search ? Labels.ComPortSearching : "");
         }
 
         /// <summary>
