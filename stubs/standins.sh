@@ -2,7 +2,7 @@
 # Starts or stops every stand-in of stubs/ (runs and tests only, all on 127.0.0.x):
 #   ssh-device  the GARRALIA2xx device's SSH/SCP side    127.0.0.2:22
 #   tcp-device  the device's TCP protocol                127.0.0.2:3491
-#   checker     the CHECKER on a pseudo-terminal         /tmp/melvivik-checker
+#   checker     the CHECKER on a pseudo-terminal         /dev/ttyUSB9
 #   ftp         the update server's FTP side             127.0.0.1:21
 # Usage: stubs/standins.sh start|stop
 set -e

@@ -3,7 +3,7 @@
 for runs and tests of MelviVik only (it is not device firmware).
 
 It opens a pty in raw mode and links its slave (/dev/pts/N) to the fixed name
-/tmp/melvivik-checker (env CHECKER_LINK), which MelviVik's RS232/SerialPort can
+/dev/ttyUSB9 (env CHECKER_LINK), which MelviVik's RS232/SerialPort can
 open at 9600 8N1. Mono 6.8 needs stubs/checker/ptyshim.so in LD_PRELOAD to open
 a pty at all (see that file). It answers the serial protocol of
 003_MelviVik/src/int_sellero_melviVik/int_sellero_melviVik_C_/CheckerCommunication.cs:
@@ -61,7 +61,7 @@ import time
 import tty
 
 STATE = os.environ.get("CHECKER_STATE", "/tmp/melvivik-standins/checker")
-LINK = os.environ.get("CHECKER_LINK", "/tmp/melvivik-checker")
+LINK = os.environ.get("CHECKER_LINK", "/dev/ttyUSB9")
 
 FW_MAJOR = int(os.environ.get("CHECKER_FW_MAJOR", "1"))
 FW_MINOR = int(os.environ.get("CHECKER_FW_MINOR", "2"))

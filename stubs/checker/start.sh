@@ -5,7 +5,7 @@
 # Idempotent: stops a previous instance first (stop.sh), compiles the LD_PRELOAD
 # shim for Mono's SerialPort (ptyshim.c -> $STATE/ptyshim.so) if it is missing or
 # older than its source, starts checker.py in the background with its pid in
-# $STATE/pid, and returns only once $CHECKER_LINK (default /tmp/melvivik-checker)
+# $STATE/pid, and returns only once $CHECKER_LINK (default /dev/ttyUSB9)
 # is a symlink to the new /dev/pts/N (exit 1 with the log tail otherwise).
 #
 #   stubs/checker/start.sh            keep existing state (eeprom.bin persists)
@@ -19,7 +19,7 @@ set -euo pipefail
 
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 STATE="${CHECKER_STATE:-/tmp/melvivik-standins/checker}"
-LINK="${CHECKER_LINK:-/tmp/melvivik-checker}"
+LINK="${CHECKER_LINK:-/dev/ttyUSB9}"
 export CHECKER_STATE="$STATE" CHECKER_LINK="$LINK"
 
 "$HERE/stop.sh"

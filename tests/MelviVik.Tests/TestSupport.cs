@@ -29,7 +29,7 @@ namespace MelviVik.Tests
             settings["Device_GARRALIA340_IPAddress"] = "127.0.0.3";
             settings["Device_RAPSODYBOX_IPAddress"] = "127.0.0.4";
             settings["FtpTest_Host"] = "127.0.0.1";
-            settings["Input_CheckerCOMPort_DefaultValue"] = "/tmp/melvivik-checker";
+            settings["Input_CheckerCOMPort_DefaultValue"] = "/dev/ttyUSB9";
             Directory.CreateDirectory(PublicFolder);
         }
 

@@ -169,6 +169,10 @@ namespace MelviVik
         private static string[] getPortsName_Sort()
         {
             string[] ret = getPortsName();
+            if (Array.Exists(ret, name => !name.StartsWith("COM")))
+            {
+                return ret; // device names such as /dev/ttyUSB0 are kept as they are
+            }
             try
             {
                 int[] arr = new int[ret.Length];

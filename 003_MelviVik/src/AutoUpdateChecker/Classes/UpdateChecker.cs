@@ -75,6 +75,7 @@ namespace MelviVik
         Connection connectionChecker = null;
 
         private bool threadIsStart = false;
+        private readonly object m_pollLock = new object();
         #endregion
 
         #region Public members

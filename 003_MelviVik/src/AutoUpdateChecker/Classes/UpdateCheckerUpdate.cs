@@ -31,7 +31,7 @@ namespace MelviVik
                         if (filePaths[i].Length >= filePaths[i - 1].Length)
                             index = i;
 
-                    lastFileParDir = filePaths[index].LastIndexOf("\\" + checkerFileRegex);
+                    lastFileParDir = filePaths[index].LastIndexOf(Path.DirectorySeparatorChar + checkerFileRegex);
                     string fileChecker = filePaths[index].Substring(lastFileParDir);
                     System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(fileChecker, @"\d+\.\d+\.\d+");
 
@@ -60,7 +60,7 @@ namespace MelviVik
                 if (updateImageLocalPath != string.Empty)
                 {
                     ChangeProgressBar("Update in progress... Please wait!", 11);
-                    int lastFileParDir = updateImageLocalPath.LastIndexOf("\\" + checkerFileRegex);
+                    int lastFileParDir = updateImageLocalPath.LastIndexOf(Path.DirectorySeparatorChar + checkerFileRegex);
                     string fileChecker = updateImageLocalPath.Substring(lastFileParDir);
                     System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(fileChecker, @"\d+\.\d+\.\d+");
 
@@ -204,15 +204,18 @@ namespace MelviVik
                 Int32 year = 0;
                 Int32 month = 0;
                 byte checkerType = 0;
+                int calibYear = 0, calibMonth = 0, calibDay = 0;
 
                 ChangeProgressBar("Update in progress... Please wait!", valueProgressBar++);
                 m_checkerCommunication.ReadAllData(ref devNo, ref pcbNo, ref batchNo,
                                                     ref year, ref month, ref checkerType,
+                                                    ref calibYear, ref calibMonth, ref calibDay,
                                                     m_oldFirmware);
                 m_oldFirmware = false;
                 ChangeProgressBar("Update in progress... Please wait!", valueProgressBar++);
                 m_checkerCommunication.WriteAllData(devNo, pcbNo, batchNo,
-                                                    year, month, checkerType, m_oldFirmware);
+                                                    year, month, checkerType, m_oldFirmware,
+                                                    calibYear, calibMonth, calibDay);
             }
             catch (Exception)
             {

@@ -12,7 +12,10 @@ namespace MelviVik
         #region Method
         public bool UpdateFirmware(bool forceUpdate = false, OnlineMode online_ = null)
         {
+            while (!Monitor.TryEnter(m_pollLock, 50))
+                Application.DoEvents();
             waitUpdateFinish = true;
+            Monitor.Exit(m_pollLock);
 
             if (online_ != null)
                 online = online_;
@@ -67,7 +70,7 @@ namespace MelviVik
                     #region Update with images in Checker update folder
                     if (!TestNetworkConnection())
                     {
-                        var updateImageLocalPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources\\GARRALIAChecker");
+                        var updateImageLocalPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "GARRALIAChecker");
 
                         success = UpdateFirmwareFile(updateImageLocalPath, success, forceUpdate);
                     }
@@ -84,12 +87,10 @@ namespace MelviVik
                             ChangeProgressBar("Update in progress... Please wait!", 6);
                             var updateFolder = MelviVik.Helpers.General.GetCheckerUpdateFolder();
 
-                            MelviVik.TALLALIN.GARRALIA270UserControl sample = new TALLALIN.GARRALIA270UserControl();
-                            if (sample.UpdatePanel.Controls[0] is OnlineMode)
+                            if (online != null)
                             {
                                 ChangeProgressBar("Update in progress... Please wait!", 8);
-                                MelviVik.TALLALIN.OnlineMode dlu = (MelviVik.TALLALIN.OnlineMode)sample.UpdatePanel.Controls[0];
-                                dlu.ShowMessageBoxes = false;
+                                MelviVik.TALLALIN.OnlineMode dlu = online;
 
                                 if (dlu.DownloadUpdateImages(updateResponse, updateFolder))
                                 {

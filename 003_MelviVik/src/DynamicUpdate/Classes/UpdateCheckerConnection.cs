@@ -208,6 +208,7 @@ namespace MelviVik
                 if (!threadIsStart)
                     threadIsStart = true;
 
+                Monitor.Enter(m_pollLock); // an update waits for the poll in progress
                 if (uc.DeviceConnect == MelviVik.TALLALIN.GARRALIA270UserControl.DeviceTypeDetected.CHECKER ||
                     (uc.DeviceConnect == MelviVik.TALLALIN.GARRALIA270UserControl.DeviceTypeDetected.GARRALIA2xx))
                 {
@@ -238,6 +239,12 @@ namespace MelviVik
                         }
                     }
                 }
+                else if (waitUpdateFinish == false && waitScan == false)
+                {
+                    Scan(); // no CHECKER yet: look for one again
+                }
+                Monitor.Exit(m_pollLock);
+                Thread.Sleep(1000);
             }
 
             CloseCheckerPort();

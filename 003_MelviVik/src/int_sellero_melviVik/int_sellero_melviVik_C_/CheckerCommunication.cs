@@ -591,12 +591,14 @@ namespace MelviVik
 
                 if (oldFirmware)
                 {
-                    string AssemblyPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\GARRALIAChecker\");
-                    FileStream fs = File.OpenRead(AssemblyPath + "bootupdate.bin");
-                    this.LoadFile(fs, valueProgressbar);
+                    string AssemblyPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "GARRALIAChecker");
+                    FileStream fs = File.OpenRead(Path.Combine(AssemblyPath, "bootupdate.bin"));
+                    if (!this.LoadFile(fs, valueProgressbar))
+                        return false;
 
-                    fs = File.OpenRead(AssemblyPath + "bootloader.bin");
-                    this.LoadFile(fs, valueProgressbar);
+                    fs = File.OpenRead(Path.Combine(AssemblyPath, "bootloader.bin"));
+                    if (!this.LoadFile(fs, valueProgressbar))
+                        return false;
                 }
 
                 int ack = 1000;
@@ -606,10 +608,14 @@ namespace MelviVik
                     line += this.m_rs232.readText();
                     ack -= 100;
                 } while (!line.Contains("ACK") && ack > 0);
-                if (line.Contains("ACK"))
+                if (!line.Contains("ACK"))
                 {
-                    FileStream fs = File.OpenRead(@filename);
-                    this.LoadFile(fs, valueProgressbar, true);
+                    return false;
+                }
+                using (FileStream fs = File.OpenRead(@filename))
+                {
+                    if (!this.LoadFile(fs, valueProgressbar, true))
+                        return false;
                 }
             }
             catch (Exception)
