@@ -94,7 +94,7 @@ namespace MelviVik.TALLALIN
                 }
                 catch (Exception e)
                 {
-                    throw new Exception(_ResManager.GetString("String2", BLShared.CurrentUICulture) + e.Message);
+                    throw new Exception(e.Message);
                 }
                 Log.Instance.LogMsg("Got remote filesize.", Log.Level.Information);
 

@@ -220,7 +220,7 @@ namespace MelviVik.Update
                             }
                             else
                             {
-                                lbl_UpdateStatus.Text = String.Format(_ResManager.GetString("String10", BLShared.CurrentUICulture), i);// "Re-Downloading setup...Attempt #" + i.ToString();
+                                lbl_UpdateStatus.Text = String.Format(_ResManager.GetString("String10", BLShared.CurrentUICulture), updateImage.fileName, i);// "Re-Downloading setup...Attempt #" + i.ToString();
                                 ftp = new TALLALIN.FtpConnection(new TALLALIN.DelegateUpdateProgressBar(this.UpdateProgressBar),
                                       new TALLALIN.DelegateSetupProgressBar(this.SetupProgressBar));	// make a new connection, some firewalls / network / proxy servers seem to kill the transfer if a user "resumes"
                                 ftp.SetupFTPParameters(updateImage.ftpHost, updateImage.ftpUserName, updateImage.ftpPassword);
