@@ -37,6 +37,7 @@ namespace MelviVik.SystemConfig
                 _proxySetting = setting;
                 //now save to XML
                 XmlSerializer xmlSer = new XmlSerializer(typeof(ProxySetting));
+                Directory.CreateDirectory(Path.GetDirectoryName(BusinessLogic.p_ProxySettingFileName));
                 TextWriter textWriter = new StreamWriter(BusinessLogic.p_ProxySettingFileName);
                 xmlSer.Serialize(textWriter, _proxySetting);
                 textWriter.Close();
@@ -71,6 +72,7 @@ namespace MelviVik.SystemConfig
                 _optionsSetting = setting;
                 //now save to XML
                 XmlSerializer xmlSer = new XmlSerializer(typeof(OptionsSetting));
+                Directory.CreateDirectory(Path.GetDirectoryName(BusinessLogic.p_OptionsSettingFileName));
                 TextWriter textWriter = new StreamWriter(BusinessLogic.p_OptionsSettingFileName);
                 xmlSer.Serialize(textWriter, _optionsSetting);
                 textWriter.Close();

@@ -1,0 +1,48 @@
+using System.IO;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinEditors;
+using MelviVik.SystemConfig;
+using MelviVik.TALLALIN;
+using Xunit;
+
+namespace MelviVik.Tests
+{
+    public class SettingsTests
+    {
+        [Fact]
+        public void SavedSettingsComeBackAndForceUpdateReachesTheDeviceUpdate()
+        {
+            Directory.Delete(TestEnv.DataFolder, true); // saving creates the folder
+
+            using (frmDefaultSettings form = new frmDefaultSettings())
+            {
+                form.Show();
+                TestEnv.Field<UltraCheckEditor>(form, "ucApplyProxySettings").Checked = true;
+                TestEnv.Field<UltraTextEditor>(form, "txtAddress").Text = "127.0.0.1";
+                TestEnv.Field<UltraNumericEditor>(form, "txtPort").Text = "3128";
+                TestEnv.Field<CheckBox>(form, "chkForceUpdate").Checked = true;
+                TestEnv.Field<Infragistics.Win.Misc.UltraButton>(form, "btnSave").PerformClick();
+            }
+            Assert.Contains("<Port>3128</Port>", File.ReadAllText(Path.Combine(TestEnv.DataFolder, "ProxyConfig.xml")));
+            Assert.Contains("<ForceUpdate>true</ForceUpdate>", File.ReadAllText(Path.Combine(TestEnv.DataFolder, "OptionsConfig.xml")));
+
+            using (frmDefaultSettings form = new frmDefaultSettings())
+            {
+                form.Show();
+                Assert.True(TestEnv.Field<UltraCheckEditor>(form, "ucApplyProxySettings").Checked);
+                Assert.Equal("127.0.0.1", TestEnv.Field<UltraTextEditor>(form, "txtAddress").Text);
+                Assert.Equal("3128", TestEnv.Field<UltraNumericEditor>(form, "txtPort").Text);
+                Assert.True(TestEnv.Field<CheckBox>(form, "chkForceUpdate").Checked);
+            }
+
+            using (GARRALIA270UserControl control = new GARRALIA270UserControl("127.0.0.9", null))
+            {
+                OnlineMode online = (OnlineMode)control.UpdatePanel.Controls[0];
+                online.Btn_UpdateDevice.PerformClick(); // stops at the licence check, after reading the options
+
+                Assert.True(online.UpdateDb);
+                Assert.True(online.ForceUpdateDb);
+            }
+        }
+    }
+}
