@@ -83,6 +83,7 @@ namespace MelviVik.Tests
                     }
                     Assert.True(status.Contains("100% Update failed."), string.Join(" | ", status));
                     Assert.DoesNotContain("100% Firmware updated.", status);
+                    form.Close(); // ends the CHECKER polling
                 }
             }
             finally

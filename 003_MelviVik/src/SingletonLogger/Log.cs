@@ -208,7 +208,7 @@ namespace SingletonLogger.Logger
             if (m_form != null && !m_form.InvokeRequired)
             {
                 m_timer.Stop();
-                m_form.Close();
+                m_form.Dispose();
                 m_form = null;
             }
         }
