@@ -32,11 +32,19 @@ namespace MelviVik.Tests
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test-catalogue.xml"), "<catalogue>" + string.Concat(entries) + "</catalogue>");
         }
 
-        private static OnlineMode DeviceScreen(GARRALIA270UserControl control)
+        /// <summary>
+        /// Clicks "Update Device" on a device screen for the address (message boxes off) and returns its status.
+        /// </summary>
+        private static string UpdateDevice(string address, bool ignoreInvalidLicense)
         {
-            OnlineMode online = (OnlineMode)control.UpdatePanel.Controls[0];
-            online.ShowMessageBoxes = false;
-            return online;
+            using (GARRALIA270UserControl control = new GARRALIA270UserControl(address, null))
+            {
+                OnlineMode online = (OnlineMode)control.UpdatePanel.Controls[0];
+                online.ShowMessageBoxes = false;
+                online.IgnoreInvalidLicense = ignoreInvalidLicense;
+                online.Btn_UpdateDevice.PerformClick();
+                return control.lbl_UpdateStatus.Text;
+            }
         }
 
         [Fact]
@@ -50,14 +58,7 @@ namespace MelviVik.Tests
                       Image(103, "DEVICE2XX", "KERNEL", 906, "uImage", data));
             File.Delete(Path.Combine(TestEnv.DataFolder, "deviceConnection.xml"));
 
-            using (GARRALIA270UserControl control = new GARRALIA270UserControl(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, null))
-            {
-                OnlineMode online = DeviceScreen(control);
-                online.IgnoreInvalidLicense = true;
-                online.Btn_UpdateDevice.PerformClick();
-
-                Assert.StartsWith("The device has been updated successfully.", control.lbl_UpdateStatus.Text);
-            }
+            Assert.StartsWith("The device has been updated successfully.", UpdateDevice(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, true));
 
             Assert.Equal(firmware, File.ReadAllBytes(DeviceRoot + "/usr/sbin/garralia270app"));
             Assert.Equal(data, File.ReadAllBytes(DeviceRoot + "/home/test-data.tar"));
@@ -74,35 +75,16 @@ namespace MelviVik.Tests
             string marker = Guid.NewGuid().ToString("N");
             Catalogue(Image(104, "DEVICE2XX", "FIRMWARE", 905, "garralia270app", Encoding.ASCII.GetBytes(marker + new string('#', 200))));
 
-            using (GARRALIA270UserControl control = new GARRALIA270UserControl(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, null))
-            {
-                OnlineMode online = DeviceScreen(control);
-                online.IgnoreInvalidLicense = true;
-                online.Btn_UpdateDevice.PerformClick();
+            Assert.Equal("Device 1001 is up to date.", UpdateDevice(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, true));
+            Assert.DoesNotContain(marker, File.ReadAllText(DeviceRoot + "/usr/sbin/garralia270app"));
 
-                Assert.Equal("Device 1001 is up to date.", control.lbl_UpdateStatus.Text);
-                Assert.DoesNotContain(marker, File.ReadAllText(DeviceRoot + "/usr/sbin/garralia270app"));
-            }
-
-            using (GARRALIA270UserControl control = new GARRALIA270UserControl("127.0.0.9", null))
-            {
-                OnlineMode online = DeviceScreen(control);
-                online.IgnoreInvalidLicense = true;
-                online.Btn_UpdateDevice.PerformClick();
-
-                Assert.StartsWith("An error occurred while updating the device. Could not connect to the device.", control.lbl_UpdateStatus.Text);
-            }
+            Assert.StartsWith("An error occurred while updating the device. Could not connect to the device.", UpdateDevice("127.0.0.9", true));
         }
 
         [Fact]
         public void UpdateDeviceStopsWithoutAValidLicence()
         {
-            using (GARRALIA270UserControl control = new GARRALIA270UserControl(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, null))
-            {
-                DeviceScreen(control).Btn_UpdateDevice.PerformClick();
-
-                Assert.Equal("No valid DynamicUpdate software license! Device will not be updated.", control.lbl_UpdateStatus.Text);
-            }
+            Assert.Equal("No valid DynamicUpdate software license! Device will not be updated.", UpdateDevice(Properties.Settings.Default.Device_GARRALIA2xx_IPAddress, false));
         }
     }
 }
