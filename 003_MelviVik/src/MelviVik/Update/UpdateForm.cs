@@ -22,7 +22,7 @@ namespace MelviVik.Update
     {
         TALLALIN.FtpConnection ftp;
         ExtranetProxyClient m_Extranet;
-        string m_UpdateImageFolder = Path.Combine(BLShared.GetAllUsersPublicFolder(), "Documents", "GARRALIA", "MelviVik", "Update");
+        string m_UpdateImageFolder = BusinessLogic.p_UpdateFolder;
         ResourceManager _ResManager = new ResourceManager("UltraWave_Suite.UASUpdate.UpdateStrings", Assembly.GetExecutingAssembly());
         
         string m_UpdateImageFile;

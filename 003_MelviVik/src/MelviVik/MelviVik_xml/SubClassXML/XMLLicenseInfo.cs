@@ -25,8 +25,7 @@ namespace MelviVik.XML
         /// Default base license parameter file.
         /// </summary>
         public XMLLicenseInfo()
-            : base(Path.Combine(XMLLicenseInfo.m_AllUsersPublicFolder,
-            "Documents", "GARRALIA", "MelviVik", "license.xml"))
+            : base(Path.Combine(BusinessLogic.p_DynamicUpdateFolder, "license.xml"))
         {
             this.m_additionalNote = "Licence information";
         }
