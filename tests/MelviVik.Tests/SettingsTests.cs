@@ -43,6 +43,7 @@ namespace MelviVik.Tests
                 Assert.True(online.UpdateDb);
                 Assert.True(online.ForceUpdateDb);
             }
+            new SysConfigBusinessLogic().SaveOptionsSetting(new OptionsSetting()); // later device updates run unforced
         }
     }
 }
