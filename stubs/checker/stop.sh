@@ -9,25 +9,9 @@ set -uo pipefail
 
 STATE="${CHECKER_STATE:-/tmp/melvivik-standins/checker}"
 LINK="${CHECKER_LINK:-/dev/ttyUSB9}"
-PIDFILE="$STATE/pid"
+. "$(dirname "$0")/../stop-pid.sh"
 
-if [ -f "$PIDFILE" ]; then
-    PID="$(tr -dc '0-9' <"$PIDFILE")"
-    if [ -n "$PID" ] && kill -0 "$PID" 2>/dev/null &&
-       tr '\0' ' ' <"/proc/$PID/cmdline" 2>/dev/null | grep -q 'checker\.py'; then
-        kill -TERM "$PID" 2>/dev/null || true
-        for _ in $(seq 1 50); do
-            kill -0 "$PID" 2>/dev/null || break
-            sleep 0.1
-        done
-        if kill -0 "$PID" 2>/dev/null; then
-            kill -KILL "$PID" 2>/dev/null || true
-            sleep 0.1
-        fi
-        echo "checker: stopped pid $PID"
-    fi
-    rm -f "$PIDFILE"
-fi
+stop_pid "$STATE/pid" 'checker\.py' checker
 
 for link in "$LINK" $(cat "$STATE/link" 2>/dev/null); do
     [ -L "$link" ] && rm -f "$link"
