@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using MelviVik.TALLALIN;
 using Xunit;
@@ -26,6 +29,24 @@ namespace MelviVik.Tests
                     Assert.Equal("", control.ipAddress);
                 }
             }
+        }
+
+        [Fact]
+        public void CtrlTDownloadsTheTestFileTenTimesFromTheFtpServer()
+        {
+            File.Delete("ftpTestFile");
+            using (GARRALIA270UserControl control = new GARRALIA270UserControl("127.0.0.9", null))
+            {
+                MethodInfo processDialogKey = typeof(GARRALIA270UserControl).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic);
+                processDialogKey.Invoke(control, new object[] { Keys.Control | Keys.T });
+
+                Assert.StartsWith("10 of 10 successful transfers (", control.lbl_UpdateStatus.Text);
+            }
+            foreach (Form viewer in Application.OpenForms.Cast<Form>().Where(f => f.Text.StartsWith(Path.Combine(TestEnv.DataFolder, "Log"))).ToList())
+            {
+                viewer.Close();
+            }
+            Assert.Equal(File.ReadAllBytes("/tmp/melvivik-standins/ftp/root/GARRALIA270Firmware/Issue4/garralia270app.r728"), File.ReadAllBytes("ftpTestFile"));
         }
     }
 }

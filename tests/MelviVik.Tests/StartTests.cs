@@ -56,5 +56,28 @@ namespace MelviVik.Tests
                 Assert.False(File.Exists(Path.Combine(TestEnv.DataFolder, "license.xml")) && File.ReadAllText(Path.Combine(TestEnv.DataFolder, "license.xml")).Contains("tester"));
             }
         }
+
+        [Fact]
+        public void AboutBoxShowsTheProgramsAssemblyInformation()
+        {
+            string[] shown = null;
+            using (Form owner = new Form())
+            using (frmAbout about = new frmAbout())
+            {
+                // as MainForm's Help > About does
+                about.Shown += (s, e) =>
+                {
+                    shown = new[] { about.Text, TestEnv.Field<Label>(about, "labelProductName").Text, TestEnv.Field<Label>(about, "labelVersion").Text,
+                        TestEnv.Field<Label>(about, "labelCopyright").Text, TestEnv.Field<Label>(about, "labelCompanyName").Text,
+                        TestEnv.Field<TextBox>(about, "textBoxDescription").Text };
+                    about.Close();
+                };
+                owner.Show();
+                about.ShowDialog(owner);
+            }
+
+            Assert.Equal(new[] { "About MelviVik", "MelviVik", "Version 1.0.0.0", "Copyright \u00a9 GARRALIA", "GARRALIA",
+                "Updates GARRALIA devices and CHECKERs with the images of the GARRALIA update server." }, shown);
+        }
     }
 }
