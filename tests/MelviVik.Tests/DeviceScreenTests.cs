@@ -46,7 +46,7 @@ namespace MelviVik.Tests
             {
                 viewer.Close();
             }
-            Assert.Equal(File.ReadAllBytes("/tmp/melvivik-standins/ftp/root/GARRALIA270Firmware/Issue4/garralia270app.r728"), File.ReadAllBytes("ftpTestFile"));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(UpdateDeviceTests.FtpRoot, "GARRALIA270Firmware", "Issue4", "garralia270app.r728")), File.ReadAllBytes("ftpTestFile"));
         }
     }
 }

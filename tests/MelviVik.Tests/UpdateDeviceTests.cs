@@ -14,7 +14,7 @@ namespace MelviVik.Tests
     public class UpdateDeviceTests
     {
         private const string DeviceRoot = "/tmp/melvivik-standins/ssh-device/upper";
-        private const string FtpRoot = "/tmp/melvivik-standins/ftp/root";
+        internal const string FtpRoot = "/tmp/melvivik-standins/ftp/root";
 
         /// <summary>
         /// Puts an image on the FTP stand-in and returns its catalogue line.
