@@ -33,6 +33,7 @@ namespace Starksoft.Net.Ftp
         public TransferType FileTransferType { get; set; }
         public TransferMode DataTransferMode { get; set; }
         public int TransferTimeout { get; set; }
+        public Starksoft.Net.Proxy.HttpProxyClient Proxy { get; set; }
 
         public bool IsConnected
         {
@@ -41,7 +42,21 @@ namespace Starksoft.Net.Ftp
 
         public void Open(string user, string password)
         {
-            m_client = new FluentFTP.FtpClient(Host, user, password, Port);
+            if (Proxy == null)
+            {
+                m_client = new FluentFTP.FtpClient(Host, user, password, Port);
+            }
+            else
+            {
+                m_client = new FluentFTP.Proxy.SyncProxy.FtpClientHttp11Proxy(new FluentFTP.FtpProxyProfile
+                {
+                    ProxyHost = Proxy.ProxyHost,
+                    ProxyPort = Proxy.ProxyPort,
+                    FtpHost = Host,
+                    FtpPort = Port,
+                    FtpCredentials = new System.Net.NetworkCredential(user, password)
+                });
+            }
             m_client.Config.DataConnectionType = DataTransferMode == TransferMode.Passive ? FluentFTP.FtpDataConnectionType.PASV : FluentFTP.FtpDataConnectionType.PORT;
             m_client.Config.DownloadDataType = FileTransferType == TransferType.Binary ? FluentFTP.FtpDataType.Binary : FluentFTP.FtpDataType.ASCII;
             m_client.Config.ReadTimeout = TransferTimeout;

@@ -20,13 +20,13 @@ namespace MelviVik.TALLALIN
 
             if (dlg.ShowDialog() == DialogResult.OK)
             {
-                using (System.IO.BinaryReader reader = new System.IO.BinaryReader(System.IO.File.Open(dlg.FileName, System.IO.FileMode.Open)))
-                {
-                    int length = (int)reader.BaseStream.Length;
-                    KeyBuffer = reader.ReadBytes(length);
-                }
                 try
                 {
+                    using (System.IO.BinaryReader reader = new System.IO.BinaryReader(System.IO.File.OpenRead(dlg.FileName)))
+                    {
+                        int length = (int)reader.BaseStream.Length;
+                        KeyBuffer = reader.ReadBytes(length);
+                    }
                     if (KeyBuffer.Length < 120)
                     {
                         throw new Exception("Key size too small. File probably corrupt.\n");

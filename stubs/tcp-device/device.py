@@ -40,7 +40,8 @@
 #   60 EEPROM read request                  61 00
 #   62 <addr16 BE> <len16 BE> 00            63 <len data bytes> <1 extra byte>
 #   70 EEPROM write request                 71 00
-#   72 <addr16> <len16> <data> 00 00        73 00   (01 if out of range)
+#   72 <addr16> <len16> <data> 00           73 00   (01 if out of range or <len16> is not
+#                                                    the count of <data>)
 #   74 DS2431 id read                       75 00 <8-byte BE id>       (14 bytes)
 #   54 DS18B20 read                         55 00 <float32 LE>         (10 bytes)
 #   7C <page>  DS2438 page read             7D 00 <8 bytes>            (14 bytes)
@@ -491,17 +492,18 @@ class DeviceHandler(socketserver.BaseRequestHandler):
         self.send(ack(0x71))
 
     def on_eeprom_write_data(self, payload, length):
-        # payload = addr16 len16 data[n] 00 00   (frame length = 11 + n)
-        if len(payload) < 6:
+        # payload = addr16 len16 data[n] 00   (frame length = 10 + n)
+        if len(payload) < 5:
             self.info("EEPROM write data frame too short -> error")
             self.send(ack(0x73, 1))
             return
         addr = (payload[0] << 8) | payload[1]
         announced = (payload[2] << 8) | payload[3]
-        data = payload[4:-2]
+        data = payload[4:-1]
         if announced != len(data):
-            self.info("EEPROM write: header says %d bytes, frame carries %d; writing the %d carried"
-                      % (announced, len(data), len(data)))
+            self.info("EEPROM write: header says %d bytes, frame carries %d -> error" % (announced, len(data)))
+            self.send(ack(0x73, 1))
+            return
         if addr + len(data) > EEPROM_SIZE:
             self.info("EEPROM write addr %d len %d past %d bytes -> error" % (addr, len(data), EEPROM_SIZE))
             self.send(ack(0x73, 1))

@@ -83,6 +83,17 @@ namespace MelviVik.Tests
                     }
                     Assert.True(status.Contains("100% Update failed."), string.Join(" | ", status));
                     Assert.DoesNotContain("100% Firmware updated.", status);
+
+                    // an image the FTP server does not have, or an update server that fails, is no update
+                    online.ShowMessageBoxes = false;
+                    string missing = UpdateDeviceTests.Image(202, "Checker", "FIRMWARE", 12502, "checker-1.2.502.bin", image);
+                    File.Delete(Path.Combine(UpdateDeviceTests.FtpRoot, "test", "202", "checker-1.2.502.bin"));
+                    UpdateDeviceTests.Catalogue(missing,
+                        "<pcb serial='4D56494B43484B52000010010000010E' pcbNr='270' issue='5' />",
+                        "<device id='7' equipmentNr='1001' pcbSerial='4D56494B43484B52000010010000010E' type='GARRALIA270IDVC' firmwareVersion='12500' />");
+                    Assert.False(control._checkerUpdater.UpdateFirmware(true, online));
+                    UpdateDeviceTests.Catalogue("<image");
+                    Assert.False(control._checkerUpdater.UpdateFirmware(true, online));
                     form.Close(); // ends the CHECKER polling
                 }
             }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinEditors;
@@ -21,6 +22,7 @@ namespace MelviVik.Tests
                 TestEnv.Field<UltraTextEditor>(form, "txtAddress").Text = "127.0.0.1";
                 TestEnv.Field<UltraNumericEditor>(form, "txtPort").Text = "3128";
                 TestEnv.Field<CheckBox>(form, "chkForceUpdate").Checked = true;
+                Assert.Equal('*', TestEnv.Field<UltraTextEditor>(form, "txtPassword").PasswordChar);
                 TestEnv.Field<Infragistics.Win.Misc.UltraButton>(form, "btnSave").PerformClick();
             }
             Assert.Contains("<Port>3128</Port>", File.ReadAllText(Path.Combine(TestEnv.DataFolder, "ProxyConfig.xml")));
@@ -34,6 +36,12 @@ namespace MelviVik.Tests
                 Assert.Equal("3128", TestEnv.Field<UltraNumericEditor>(form, "txtPort").Text);
                 Assert.True(TestEnv.Field<CheckBox>(form, "chkForceUpdate").Checked);
             }
+
+            // FTP downloads go through the saved proxy, which does not answer here
+            FtpConnection ftp = new FtpConnection(value => { }, (min, max, value) => { });
+            ftp.SetupFTPParameters(Properties.Settings.Default.FtpTest_Host, "<FTP_USER>", "<FTP_PASSWORD>");
+            Assert.Throws<Exception>(() => ftp.DownloadFile("GARRALIA270Firmware/Issue4", Path.Combine(TestEnv.DataFolder, "proxied"), "garralia270app.r728"));
+            new SysConfigBusinessLogic().SaveProxySetting(new ProxySetting());
 
             using (GARRALIA270UserControl control = new GARRALIA270UserControl("127.0.0.9", null))
             {

@@ -2,6 +2,7 @@ using System.IO;
 using System.Windows.Forms;
 using MelviVik.Business;
 using MelviVik.License;
+using MelviVik.XML;
 using Xunit;
 
 namespace MelviVik.Tests
@@ -55,6 +56,22 @@ namespace MelviVik.Tests
                 Assert.Equal(new[] { "Error: Invalid license" }, Dialogs.Capture(() => ok.PerformClick()));
                 Assert.False(File.Exists(Path.Combine(TestEnv.DataFolder, "license.xml")) && File.ReadAllText(Path.Combine(TestEnv.DataFolder, "license.xml")).Contains("tester"));
             }
+        }
+
+        [Fact]
+        public void LicenceFileKeepsCompanyAndUserNamesAsTyped()
+        {
+            XMLLicenseInfo file = new XMLLicenseInfo();
+            file.OpenDocument();
+            file.StoreLicenceParameters(new LicenseInfo { p_Company = "Smith & Sons <GmbH>", p_Username = "R&D", p_SerialNr = "123456789", p_HardwareCode = "987654321" });
+
+            LicenseInfo loaded = new LicenseInfo();
+            file = new XMLLicenseInfo();
+            file.OpenDocument();
+            file.LoadLicenceParameters(ref loaded);
+            File.Delete(Path.Combine(TestEnv.DataFolder, "license.xml"));
+
+            Assert.Equal(new[] { "Smith & Sons <GmbH>", "R&D" }, new[] { loaded.p_Company, loaded.p_Username });
         }
 
         [Fact]

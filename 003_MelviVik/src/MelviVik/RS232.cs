@@ -114,7 +114,7 @@ namespace MelviVik
                     ret = 1;
                 }
             }
-            catch (Exception ) { /* nix für Catch */ }
+            catch (Exception ) { ret = 2; }
 
             return ret; 
         }
@@ -138,19 +138,21 @@ namespace MelviVik
         {
             if (_serial.IsOpen)
             {
-                _serial.Read(data, 0, 3);
+                for (int read = 0; read < 3; )
+                    read += _serial.Read(data, read, 3 - read);
 
             }
             
         }
 
-        public void readByte(ref byte[] data)
+        public int readByte(ref byte[] data)
         {
+            int read = 0;
             try
             {
                 if (_serial.IsOpen)
                 {
-                    _serial.Read(data, 0, 256);
+                    read = _serial.Read(data, 0, 256);
 
                 }
             }
@@ -158,7 +160,7 @@ namespace MelviVik
             {
                 Console.WriteLine(@"Error : " + ex.Message);
             }
-                 
+            return read;
         }
 
         public static string[] getPortsName()

@@ -66,5 +66,37 @@ namespace MelviVik.Properties
 		{
 			get { return ((string)(this["FtpTest_Host"])); }
 		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("<GARRALIA2XX_SSH_PASSWORD>")]
+		public string Device_GARRALIA2xx_SSHPassword
+		{
+			get { return ((string)(this["Device_GARRALIA2xx_SSHPassword"])); }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("<GARRALIA340_SSH_PASSWORD>")]
+		public string Device_GARRALIA340_SSHPassword
+		{
+			get { return ((string)(this["Device_GARRALIA340_SSHPassword"])); }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("<device-root-password>")]
+		public string Device_GARRALIA340_RootPassword
+		{
+			get { return ((string)(this["Device_GARRALIA340_RootPassword"])); }
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("<RAPSODYBOX_SSH_PASSWORD>")]
+		public string Device_RAPSODYBOX_SSHPassword
+		{
+			get { return ((string)(this["Device_RAPSODYBOX_SSHPassword"])); }
+		}
 	}
 }

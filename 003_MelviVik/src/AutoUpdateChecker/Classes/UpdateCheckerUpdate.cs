@@ -28,7 +28,7 @@ namespace MelviVik
                     int index = 0;
                     int lastFileParDir = 0;
                     for (int i = 1; i < filePaths.Length; i++)
-                        if (filePaths[i].Length >= filePaths[i - 1].Length)
+                        if (filePaths[i].Length >= filePaths[index].Length)
                             index = i;
 
                     lastFileParDir = filePaths[index].LastIndexOf(Path.DirectorySeparatorChar + checkerFileRegex);
@@ -89,10 +89,10 @@ namespace MelviVik
 
                     try
                     {
-                        int iWizVersion = Convert.ToInt32(strVersion.Replace(".", ""));
-                        int iCurVersion = Convert.ToInt32(currVersion.Replace(".", ""));
+                        Version wizVersion = new Version(strVersion);
+                        Version curVersion = new Version(currVersion.Contains(".") ? currVersion : currVersion + ".0"); // "0" (unknown) is 0.0
 
-                        UpdateAvailable = forceUpdate || iWizVersion > iCurVersion;
+                        UpdateAvailable = forceUpdate || wizVersion > curVersion;
                     }
                     catch (OverflowException)
                     {
@@ -167,6 +167,8 @@ namespace MelviVik
             }
             catch (Exception)
             {
+                success = false;
+                ChangeProgressBar("Update failed", 100);
             }
 
             return success;
@@ -219,6 +221,7 @@ namespace MelviVik
             }
             catch (Exception)
             {
+                throw; // UpdateFirmwareInDevice reports the update as failed
             }
         }
         #endregion

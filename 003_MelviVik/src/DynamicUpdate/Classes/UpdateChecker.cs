@@ -102,6 +102,14 @@ namespace MelviVik
                                         updateFolder = imagePath;
                                         success = UpdateFirmwareFileFromExtranet(updateFolder, success, forceUpdate);
                                     }
+                                    else
+                                    {
+                                        success = false;
+                                    }
+                                }
+                                else
+                                {
+                                    success = false;
                                 }
                             }
                         }
@@ -117,7 +125,7 @@ namespace MelviVik
             }
             catch (Exception)
             {
-
+                success = false;
             }
             finally
             {

@@ -524,7 +524,7 @@ namespace MelviVik.TALLALIN
         {
             bool returnValue = false;
 
-            SshExec ssh = new SshExec(main.ipAddress, "root", "<device-root-password>");
+            SshExec ssh = new SshExec(main.ipAddress, "root", Properties.Settings.Default.Device_GARRALIA340_RootPassword);
             try
             {
                 ssh.Connect();
@@ -565,6 +565,7 @@ namespace MelviVik.TALLALIN
                     }
                     else
                     {
+                        returnValue = false;
                         Log.Instance.LogMsg(stderror, Log.Level.ERROR);
                     }
                     ssh.Close();
@@ -587,7 +588,7 @@ namespace MelviVik.TALLALIN
         private void GARRALIA340DeviceUdpdateComplete()
         {
             Thread.Sleep(200);
-            if (!main.isDeviceConnected(Properties.Settings.Default.Device_GARRALIA340_IPAddress, "<device-root-password>", "root"))
+            if (!main.isDeviceConnected(Properties.Settings.Default.Device_GARRALIA340_IPAddress, Properties.Settings.Default.Device_GARRALIA340_RootPassword, "root"))
             {
                 p_DelegateUpdateStatus(String.Format("GARRALIA340 update completed! Power ON the device."));
             }
@@ -673,7 +674,7 @@ namespace MelviVik.TALLALIN
                 if (sec == 0)
                 {
                     if (tscTimer != null)
-                        tscTimer.SetResult(true);
+                        tscTimer.TrySetResult(true);
 
                     Console.WriteLine("WaitTimeout: break on tscTimer task " + sec);
                     break;
@@ -695,7 +696,7 @@ namespace MelviVik.TALLALIN
             {
             } while (tsc.Task.IsCompleted == false && tscTimer.Task.IsCompleted == false);
 
-            return tsc.Task.Result;
+            return tsc.Task.IsCompleted && tsc.Task.Result;
         }
 
         private void _waitForDevice(TaskCompletionSource<bool> tsc, TaskCompletionSource<bool> tscTimer)
@@ -705,12 +706,12 @@ namespace MelviVik.TALLALIN
                 try
                 {
 
-                    if (main.isDeviceConnected(Properties.Settings.Default.Device_GARRALIA340_IPAddress, "<device-root-password>", "root"))
+                    if (main.isDeviceConnected(Properties.Settings.Default.Device_GARRALIA340_IPAddress, Properties.Settings.Default.Device_GARRALIA340_RootPassword, "root"))
                     {
                         if (tsc != null)
                             tsc.SetResult(true);
                         if (tscTimer != null)
-                            tscTimer.SetResult(false);
+                            tscTimer.TrySetResult(false);
                         break;
                     }
                     else
@@ -1143,6 +1144,8 @@ namespace MelviVik.TALLALIN
 
                     if (!tf.p_result)
                     {
+                        if (updateImage.imageType == UpdateImageType.ELF)
+                            StartProcess("garralia270app", true); // the firmware was stopped for this upload
                         throw new Exception(String.Format("Error uploading {0}", updateImage.imageDescription));
                     }
 
@@ -1160,6 +1163,8 @@ namespace MelviVik.TALLALIN
 
                         if (!tf.p_result)
                         {
+                            if (updateImage.imageType == UpdateImageType.ELF)
+                                StartProcess("garralia270app", true); // the firmware was stopped for this upload
                             throw new Exception("Error copying " + updateImage.imageTypeDisplayName + ", aborting update process.");
                         }
 
@@ -1198,7 +1203,10 @@ namespace MelviVik.TALLALIN
                     else if (updateImage.imageType == UpdateImageType.GARRALIA340_RND)
                     {
                         p_DelegateUpdateStatus(("Installing " + updateImage.imageTypeDisplayName + " (v" + updateImage.version + ")."));
-                        GARRALIA340DeviceUdpdate(updateImage);
+                        if (!GARRALIA340DeviceUdpdate(updateImage))
+                        {
+                            throw new Exception("Error Installing " + updateImage.imageTypeDisplayName + ", aborting update process.");
+                        }
                     }
                 }
 
@@ -1487,14 +1495,16 @@ namespace MelviVik.TALLALIN
 
                 WebClient client = new WebClient();
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi", ipAddress));
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                if (response.StatusCode == HttpStatusCode.OK) //Webserive is running on device
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    return true;
-                }
-                else
-                {
-                    return false;
+                    if (response.StatusCode == HttpStatusCode.OK) //Webserive is running on device
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
             catch
@@ -1508,16 +1518,17 @@ namespace MelviVik.TALLALIN
             int retVal = -1;
             WebClient client = new WebClient();
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi?action=getversion", ipAddress));
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-            if (response.StatusCode == HttpStatusCode.OK) //Webserive is running on device
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
             {
-                var xmlDocument = new XmlDocument();
-                xmlDocument.XmlResolver = null;
-                xmlDocument.Load(response.GetResponseStream());
-                // Get version
-                int.TryParse(xmlDocument.DocumentElement.SelectSingleNode("/envelope/body/version").InnerText, out retVal);
+                if (response.StatusCode == HttpStatusCode.OK) //Webserive is running on device
+                {
+                    var xmlDocument = new XmlDocument();
+                    xmlDocument.XmlResolver = null;
+                    xmlDocument.Load(response.GetResponseStream());
+                    // Get version
+                    int.TryParse(xmlDocument.DocumentElement.SelectSingleNode("/envelope/body/version").InnerText, out retVal);
 
+                }
             }
             return retVal;
         }

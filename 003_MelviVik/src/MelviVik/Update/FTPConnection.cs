@@ -200,6 +200,7 @@ namespace MelviVik.TALLALIN
                 HttpProxyClient proxi = new HttpProxyClient();
                 proxi.ProxyHost = sysConfig.ProxySetting.Address;
                 proxi.ProxyPort = port;
+                ftp.Proxy = proxi;
 
             }
         }

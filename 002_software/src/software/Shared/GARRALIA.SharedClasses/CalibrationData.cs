@@ -8,7 +8,6 @@ namespace GARRALIA.SharedClasses
         #region member variables
         private int m_id;
         public int m_sessionId;
-        public int m_upperFrequency;
         public int m_lowerFrequency;
         public int m_signalType;
         private bool m_active;

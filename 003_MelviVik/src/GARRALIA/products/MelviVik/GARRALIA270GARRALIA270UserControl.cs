@@ -199,19 +199,19 @@ namespace MelviVik.TALLALIN
             {
                 if (DeviceConnect != DeviceTypeDetected.CHECKER || checkerUpdater != null && !checkerUpdater.waitUpdateFinish)
                 {
-                    if (isDeviceConnected(Settings.Default.Device_GARRALIA2xx_IPAddress, "<GARRALIA2XX_SSH_PASSWORD>", "root"))
+                    if (isDeviceConnected(Settings.Default.Device_GARRALIA2xx_IPAddress, Settings.Default.Device_GARRALIA2xx_SSHPassword, "root"))
                     {
                         USB_IP = Settings.Default.Device_GARRALIA2xx_IPAddress;
                         deviceConnect = DeviceTypeDetected.GARRALIA2xx;
                         EnableBtnUpdateDevice = true;
                     }
-                    else if (isDeviceConnected(Settings.Default.Device_GARRALIA340_IPAddress, "<GARRALIA340_SSH_PASSWORD>", "root"))
+                    else if (isDeviceConnected(Settings.Default.Device_GARRALIA340_IPAddress, Settings.Default.Device_GARRALIA340_SSHPassword, "root"))
                     {
                         USB_IP = Settings.Default.Device_GARRALIA340_IPAddress;
                         deviceConnect = DeviceTypeDetected.GARRALIA340;
                         EnableBtnUpdateDevice = true;
                     }
-                    else if (isDeviceConnected(Settings.Default.Device_RAPSODYBOX_IPAddress, "<RAPSODYBOX_SSH_PASSWORD>", "pi"))
+                    else if (isDeviceConnected(Settings.Default.Device_RAPSODYBOX_IPAddress, Settings.Default.Device_RAPSODYBOX_SSHPassword, "pi"))
                     {
                         USB_IP = Settings.Default.Device_RAPSODYBOX_IPAddress;
                         deviceConnect = DeviceTypeDetected.RAPSODYBOX;

@@ -13,7 +13,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 	{
 		private const int m_REMOTEPORT = 3491;
 		private const string m_SSHUSER = "root";
-		private const string m_SSHPASSWORD = "<GARRALIA2XX_SSH_PASSWORD>";
+		private static readonly string m_SSHPASSWORD = Properties.Settings.Default.Device_GARRALIA2xx_SSHPassword;
 
 		// Data stream
 		private byte[] data = new byte[1024];
@@ -904,7 +904,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 				// Send set time message
 				Log.Instance.LogMsg("Sending request to update time.", Log.Level.DEBUG);
 				int replylength;
-				m_tm.CreateSetTimeDateMessage(DateTime.Now, ref temp, out replylength);
+				m_tm.CreateSetTimeDateMessage(time, ref temp, out replylength);
 				client.Send(temp, replylength, 0);
 
 				// Receive set time message ack

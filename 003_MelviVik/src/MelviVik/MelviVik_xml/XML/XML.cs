@@ -109,7 +109,7 @@ namespace MelviVik.XML
                     if (xNode.NodeType == XmlNodeType.Element &&
                         xNode.LocalName.Equals(name))
                     {
-                        strReturn = xNode.InnerXml;
+                        strReturn = xNode.InnerText;
                     }
                 }
             }
@@ -272,14 +272,14 @@ namespace MelviVik.XML
                     if (xNode.NodeType == XmlNodeType.Element &&
                         xNode.LocalName.Equals(name))
                     {
-                        xNode.InnerXml = value;
+                        xNode.InnerText = value;
                         bCreated = true;
                     }
                 }
                 if (bCreated == false)
                 {
                     XmlElement xmlElement = m_xmlDoc.CreateElement(name);
-                    xmlElement.InnerXml = value;
+                    xmlElement.InnerText = value;
                     xmlNode.InsertAfter(xmlElement, xmlNode.LastChild);
                 }
 
@@ -340,13 +340,14 @@ namespace MelviVik.XML
                 XmlElement xmlRoot = m_xmlDoc.DocumentElement;
 
                 // try to find the element
-                XmlNode xmlNode = m_xmlDoc.SelectSingleNode(this.m_rootElement);
+                XmlNode xmlNode = xmlRoot.SelectSingleNode(elementName);
 
                 // if the element is not yet present in the xml file
                 if (xmlNode == null)
                 {
                     XmlElement xmlErrors = m_xmlDoc.CreateElement(elementName);
                     xmlRoot.InsertAfter(xmlErrors, xmlRoot.LastChild);
+                    xmlNode = xmlErrors;
                 }
                 xmlNode.InnerXml = value;
 

@@ -234,6 +234,7 @@ namespace MelviVik.SystemConfig
             // 
             this.txtPassword.Location = new Point(279, 13);
             this.txtPassword.Name = "txtPassword";
+            this.txtPassword.PasswordChar = '*';
             this.txtPassword.Size = new Size(128, 21);
             this.txtPassword.TabIndex = 14;
             // 

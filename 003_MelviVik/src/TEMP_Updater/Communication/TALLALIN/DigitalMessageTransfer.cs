@@ -117,6 +117,7 @@ namespace MisaRel.Communication.TALLALIN
             catch (Exception ex)
             {
                 ReportProcessInfo(ex.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
@@ -416,9 +417,8 @@ namespace MisaRel.Communication.TALLALIN
 
         public void ReadKeyBitInformation(Messages.KeyBitInfo keyInfo)
         {
-            OpenConnection(m_ipAddress);
+            // LoadKeyBitInformation opens and closes its own connection
             LoadKeyBitInformation(keyInfo);
-            CloseConnection();
         }
 
         public void ReadCompensationInformation(ref CalibrationData comInfo)

@@ -176,6 +176,9 @@ namespace NormeDex.TALLALIN
 
                         { 
                             Log.Instance.LogMsg("Error uploading firmware, aborting update process.", Log.Level.ERROR);
+                            form.ClearFiles();
+                            form.AddCommand("garralia270app &");
+                            form.ShowDialog();
 
                             MessageBox.Show("Error uploading firmware, aborting update process."); 
                             return; 
@@ -188,6 +191,9 @@ namespace NormeDex.TALLALIN
                         if (form.p_result == false) 
                         {
                             Log.Instance.LogMsg("Error copying firmware, aborting update process.", Log.Level.ERROR);
+                            form.ClearFiles();
+                            form.AddCommand("garralia270app &");
+                            form.ShowDialog();
                             MessageBox.Show("Error copying firmware, aborting update process."); 
                             return; 
                         }

@@ -41,7 +41,7 @@ namespace MelviVik.TALLALIN
         private List<MelviVik.Base_Classes.FTPFile> m_libImagesList;
         private List<MelviVik.Base_Classes.FTPFile> m_programImagesList;
 
-        private string m_url = "http://updates.example/license/Service/DeviceUpdateRequest.php";
+        private string m_url = "https://updates.example/license/Service/DeviceUpdateRequest.php";
         private string m_updaterVersion;
 
         public WebConnection(string pcbId, string pcbNr, string eqNr, string pcbIssue, string firmwareVersion, string fpgaVersion, string kernelVersion)
@@ -63,6 +63,7 @@ namespace MelviVik.TALLALIN
             m_pcbNr = pcbNr;
             m_pcbId = pcbId;
             m_eqNr = eqNr;
+            m_pcbIssue = pcbIssue;
             m_kernelVersion = kernelVersion;
             m_firmwareVersion = firmwareVersion;
             m_fpgaVersion = fpgaVersion;

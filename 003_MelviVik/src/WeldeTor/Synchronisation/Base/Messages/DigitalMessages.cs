@@ -810,7 +810,7 @@ namespace WeldeTor.Synchronisation.Base.Messages
 
         public void CreateEepromWriteDataMessage(int a_address, int a_length, byte[] parameters, ref byte[] message, out int length)
         {
-            length = (11 + parameters.Length);
+            length = (10 + parameters.Length);
 
             message[0] = 2;
             message[1] = (byte)((length >> 8) & 0xFF);
@@ -826,8 +826,8 @@ namespace WeldeTor.Synchronisation.Base.Messages
             {
                 message[8 + i] = parameters[i];
             }
-            message[9 + i] = 0;
-            message[10 + i] = 3;
+            message[8 + i] = 0;
+            message[9 + i] = 3;
         }
 
         public int HandleEepromWriteDataReplyMessage(byte[] data, int size)

@@ -332,7 +332,7 @@ namespace WeldeTor.Synchronisation.Base.Messages
                 return -3;
             if (data[2] != 9)
                 return -4;
-            if (data[3] != TYPE_ACRMSREADREPLY)
+            if (data[3] != TYPE_DCADCREADREPLY)
                 return -5;
 
             float dcretvalue = BitConverter.ToSingle(data, 4);

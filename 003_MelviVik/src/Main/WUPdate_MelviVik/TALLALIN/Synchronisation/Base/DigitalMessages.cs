@@ -702,7 +702,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 		public void CreateEepromWriteDataMessage(int a_address, int a_length, byte[] parameters, ref byte[] message, out int length)
 		{
 			// Fill up message
-			length = 6 + 4 + 1 + parameters.Length; // parameters + cs
+			length = 6 + 4 + parameters.Length; // parameters
 
 			message[0] = 0x02; // stx
 			message[1] = (byte)((length >> 8) & 0xFF); // length msb
@@ -718,8 +718,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			{
 				message[8 + i] = parameters[i];
 			}
-			message[9 + i] = 0x00;
-			message[10 + i] = 0x03;
+			message[8 + i] = 0x00;
+			message[9 + i] = 0x03;
 
 			// Ready to go
 			return;

@@ -950,7 +950,7 @@ namespace WeldeTor.Synchronisation.Base.Messages
 
         public void CreateEepromWriteDataMessage(int a_address,int a_length, byte[] parameters, ref byte[] message, out int length)
         {
-            length = 8 + 3 + (parameters.Length);
+            length = 8 + 2 + (parameters.Length);
 
             message[0] = 2;
             message[1] = (byte)((length >> 8) & 0xFF);
@@ -968,8 +968,8 @@ namespace WeldeTor.Synchronisation.Base.Messages
                 message[8 + cnt] = parameters[cnt];
             }
 
-            message[9+cnt] = 0;
-            message[10 + cnt] = 3;
+            message[8 + cnt] = 0;
+            message[9 + cnt] = 3;
         }
 
         public int HandleEepromWriteDataReplyMessage(byte[] data, int size)

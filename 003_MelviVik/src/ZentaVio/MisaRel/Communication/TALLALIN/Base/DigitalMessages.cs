@@ -758,7 +758,7 @@ namespace MisaRel.Communication.TALLALIN.Base
         /// </summary>
         public void CreateEepromWriteDataMessage(int a_address, int a_length, byte[] parameters, ref byte[] message, out int length)
         {
-            length = 6 + 5 + parameters.Length;
+            length = 6 + 4 + parameters.Length;
 
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xFF);
@@ -774,8 +774,8 @@ namespace MisaRel.Communication.TALLALIN.Base
                 message[8 + i] = parameters[i];
             }
 
-            message[9 + parameters.Length] = 0x00;
-            message[10 + parameters.Length] = 0x03;
+            message[8 + parameters.Length] = 0x00;
+            message[9 + parameters.Length] = 0x03;
         }
 
 
