@@ -38,9 +38,9 @@ namespace MelviVik.Tests
         public void DeviceScreenFindsTheCheckerAndFlashesItsFirmware()
         {
             byte[] image = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Range(0, 40).Select(i => "checker image line " + i + "\n")));
-            UpdateDeviceTests.Catalogue(UpdateDeviceTests.Image(201, "Checker", "FIRMWARE", 12501, "checker-1.2.501.bin", image),
-                "<pcb serial='4D56494B43484B52000010010000010E' pcbNr='270' issue='5' />",
-                "<device id='7' equipmentNr='1001' pcbSerial='4D56494B43484B52000010010000010E' type='GARRALIA270IDVC' firmwareVersion='12500' />");
+            string[] checkerRecords = { "<pcb serial='4D56494B43484B52000010010000010E' pcbNr='270' issue='5' />",
+                "<device id='7' equipmentNr='1001' pcbSerial='4D56494B43484B52000010010000010E' type='GARRALIA270IDVC' firmwareVersion='12500' />" };
+            UpdateDeviceTests.Catalogue(new[] { UpdateDeviceTests.Image(201, "Checker", "FIRMWARE", 12501, "checker-1.2.501.bin", image) }.Concat(checkerRecords).ToArray());
             File.Delete(Path.Combine(TestEnv.DataFolder, "deviceConnection.xml"));
             byte[] calibrationDate = File.ReadAllBytes(Path.Combine(CheckerState, "eeprom.bin")).Skip(64).Take(3).ToArray();
             Properties.Settings.Default["Device_GARRALIA2xx_IPAddress"] = "127.0.0.5"; // no SSH device answers
@@ -88,9 +88,7 @@ namespace MelviVik.Tests
                     online.ShowMessageBoxes = false;
                     string missing = UpdateDeviceTests.Image(202, "Checker", "FIRMWARE", 12502, "checker-1.2.502.bin", image);
                     File.Delete(Path.Combine(UpdateDeviceTests.FtpRoot, "test", "202", "checker-1.2.502.bin"));
-                    UpdateDeviceTests.Catalogue(missing,
-                        "<pcb serial='4D56494B43484B52000010010000010E' pcbNr='270' issue='5' />",
-                        "<device id='7' equipmentNr='1001' pcbSerial='4D56494B43484B52000010010000010E' type='GARRALIA270IDVC' firmwareVersion='12500' />");
+                    UpdateDeviceTests.Catalogue(new[] { missing }.Concat(checkerRecords).ToArray());
                     Assert.False(control._checkerUpdater.UpdateFirmware(true, online));
                     UpdateDeviceTests.Catalogue("<image");
                     Assert.False(control._checkerUpdater.UpdateFirmware(true, online));
