@@ -92,7 +92,7 @@ namespace GARRALIA.SharedClasses
             p_PcbId = Convert.ToInt32(_devNode.Attributes.GetNamedItem("pcb_id").Value);
             p_PcbSerialId = _pcbNode.Attributes.GetNamedItem("pcb_serial_id").Value;
             p_PcbNr = Convert.ToInt32(_pcbNode.Attributes.GetNamedItem("pcb_no").Value);
-            p_DeviceType = (DeviceType)Enum.Parse(typeof(DeviceType), _devType.Attributes.GetNamedItem("code").Value.ToString());
+            p_DeviceType = (DeviceType)Enum.Parse(typeof(DeviceType), _devType.Attributes.GetNamedItem("code").Value);
             if (_lastCalNode != null)
             {
                 if ((_lastCalNode.Attributes.GetNamedItem("calibration_end") != null) && _lastCalNode.Attributes.GetNamedItem("calibration_end").Value != "")

@@ -47,7 +47,7 @@ namespace GARRALIA.SharedClasses
             m_PcbId = Convert.ToInt32(_transNode.Attributes.GetNamedItem("pcb_id").Value);
             m_PcbSerialId = _pcbNode.Attributes.GetNamedItem("pcb_serial_id").Value;
             m_PcbNr = Convert.ToInt32(_pcbNode.Attributes.GetNamedItem("pcb_no").Value);
-            m_TransmitterType = (TransmitterType)Enum.Parse(typeof(TransmitterType), _transType.Attributes.GetNamedItem("code").Value.ToString());
+            m_TransmitterType = (TransmitterType)Enum.Parse(typeof(TransmitterType), _transType.Attributes.GetNamedItem("code").Value);
             if (_lastCalNode != null)
             {
                 if ((_lastCalNode.Attributes.GetNamedItem("calibration_end") != null) && _lastCalNode.Attributes.GetNamedItem("calibration_end").Value != "")
