@@ -6,7 +6,7 @@ It opens a pty in raw mode and links its slave (/dev/pts/N) to the fixed name
 /dev/ttyUSB9 (env CHECKER_LINK), which MelviVik's RS232/SerialPort can
 open at 9600 8N1. Mono 6.8 needs stubs/checker/ptyshim.so in LD_PRELOAD to open
 a pty at all (see that file). It answers the serial protocol of
-003_MelviVik/src/int_sellero_melviVik/int_sellero_melviVik_C_/CheckerCommunication.cs:
+003_MelviVik/src/MelviVik/CheckerCommunication.cs:
 
   request  AA cmd len sumHi sumLo payload[len]   (sum = 16-bit sum of payload)
   reply    AA cmd len sumHi sumLo payload[len]   written in ONE write, at once:

@@ -4,9 +4,9 @@
 #
 # Standard library only. Listens on 127.0.0.2:3491 (nothing else) and answers
 # the socket protocol used by
-#   MelviVik/GARRALIA270Synchronisation/Base/FileTransfer.cs   (message class
-#       TALLALIN/Synchronisation/Base/Messages.cs)
-#   TEMP_Updater/Communication/TALLALIN/DigitalMessageTransfer.cs (message class
+#   MelviVik/TALLALIN/Synchronisation/Base/FileTransfer.cs   (message class
+#       MelviVik/TALLALIN/Synchronisation/Base/Messages.cs)
+#   MisaRel/Communication/TALLALIN/DigitalMessageTransfer.cs (message class
 #       WeldeTor/Synchronisation/Base/Messages/DigitalMessages.cs)
 # One thread per connection: DigitalMessageTransfer.ReadKeyBitInformation opens a
 # connection, leaves it idle and opens a second one for the actual EEPROM read.
