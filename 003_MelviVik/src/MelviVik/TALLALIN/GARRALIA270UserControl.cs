@@ -382,7 +382,7 @@ namespace MelviVik.TALLALIN
                 // Downloads file from ftp server
                 ftp.DownloadFile(SOURCE_DIR, DESTINATION_DIR, FILENAME);
 
-                Log.Instance.LogMsg(string.Format("download complete."), Log.Level.DEBUG);
+                Log.Instance.LogMsg("download complete.", Log.Level.DEBUG);
                 result = ftp.p_Success;
             }
             catch (Exception ex)
@@ -403,8 +403,8 @@ namespace MelviVik.TALLALIN
             // If the Ctrl+T key combination is pressed, the test starts
             if (keyData == (Keys.Control | Keys.T))
             {
-                Log.Instance.LogMsg(string.Format("{0}.", "======================= FTP integrity test started ========================="), Log.Level.DEBUG);
-                Log.Instance.LogMsg(string.Format("{0}.", "Using test firmware information, downloading files in loop.."), Log.Level.DEBUG);
+                Log.Instance.LogMsg("======================= FTP integrity test started =========================.", Log.Level.DEBUG);
+                Log.Instance.LogMsg("Using test firmware information, downloading files in loop...", Log.Level.DEBUG);
                 UpdateStatus("Using test firmware information, downloading files in loop..");
 
                 int successCounter = 0;
@@ -469,22 +469,22 @@ namespace MelviVik.TALLALIN
         /// <summary>
         /// This function set the label status text
         /// </summary>
-        public void RefreshLabel(string lblGARRALIA2xxDriverTestStatus = "")
+        public void RefreshLabel(string statusText = "")
         {
             try
             {
-                if (lblGARRALIA2xxDriverTestStatus == string.Empty)
+                if (statusText == string.Empty)
                 {
-                    lblGARRALIA2xxDriverTestStatus = Labels.DeviceNotFound;
+                    statusText = Labels.DeviceNotFound;
                 }
 
                 if (garraLia2xxDriverCheckPanel1.InvokeRequired)
                 {
-                    garraLia2xxDriverCheckPanel1._LblGARRALIA2xxDriverTestStatus.Invoke((MethodInvoker)(() => garraLia2xxDriverCheckPanel1._LblGARRALIA2xxDriverTestStatus.Text = lblGARRALIA2xxDriverTestStatus));
+                    garraLia2xxDriverCheckPanel1._LblGARRALIA2xxDriverTestStatus.Invoke((MethodInvoker)(() => garraLia2xxDriverCheckPanel1._LblGARRALIA2xxDriverTestStatus.Text = statusText));
                 }
                 else
                 {
-                    garraLia2xxDriverCheckPanel1._LblGARRALIA2xxDriverTestStatus.Text = lblGARRALIA2xxDriverTestStatus;
+                    garraLia2xxDriverCheckPanel1._LblGARRALIA2xxDriverTestStatus.Text = statusText;
                 }
             }
             catch (Exception e)
@@ -627,15 +627,15 @@ namespace MelviVik.TALLALIN
         /// </summary>
         /// <param name="host"></param> ip address of the device
         /// <param name="pwd"></param> password of the sshSession
-        /// <param name="hostName"></param> username of the sshSession
+        /// <param name="userName"></param> username of the sshSession
         /// <returns></returns>
-        public bool isDeviceConnected(string host, string pwd, string hostName = "root")
+        public bool isDeviceConnected(string host, string pwd, string userName = "root")
         {
             bool isConnect = false;
             FSM.DotNetSSH.jsch.Session sshSession = null;
             try
             {
-                sshSession = new FSM.DotNetSSH.jsch.JSch().getSession(hostName, host);
+                sshSession = new FSM.DotNetSSH.jsch.JSch().getSession(userName, host);
                 FSM.DotNetSSH.java.util.Hashtable config = new FSM.DotNetSSH.java.util.Hashtable();
                 config.put("StrictHostKeyChecking", "no");
                 try

@@ -499,7 +499,7 @@ namespace MelviVik.TALLALIN
                                 }
                                 else
                                 {
-                                    GARRALIA340DeviceUdpdateComplete();
+                                    GARRALIA340DeviceUpdateComplete();
                                 }
                             }
                         }
@@ -520,7 +520,7 @@ namespace MelviVik.TALLALIN
             return returnValue;
         }
 
-        private bool GARRALIA340DeviceUdpdate(UpdateImage updateImage)
+        private bool GARRALIA340DeviceUpdate(UpdateImage updateImage)
         {
             bool returnValue = false;
 
@@ -585,16 +585,16 @@ namespace MelviVik.TALLALIN
             return "'" + (argument ?? "").Replace("'", "'\\''") + "'";
         }
 
-        private void GARRALIA340DeviceUdpdateComplete()
+        private void GARRALIA340DeviceUpdateComplete()
         {
             Thread.Sleep(200);
             if (!main.isDeviceConnected(Properties.Settings.Default.Device_GARRALIA340_IPAddress, Properties.Settings.Default.Device_GARRALIA340_RootPassword, "root"))
             {
-                p_DelegateUpdateStatus(String.Format("GARRALIA340 update completed! Power ON the device."));
+                p_DelegateUpdateStatus("GARRALIA340 update completed! Power ON the device.");
             }
             else
             {
-                p_DelegateUpdateStatus(String.Format("GARRALIA340 update completed!"));
+                p_DelegateUpdateStatus("GARRALIA340 update completed!");
             }
 
             Log.Instance.LogMsg("GARRALIA340 update completed !", Log.Level.DEBUG);
@@ -776,13 +776,13 @@ namespace MelviVik.TALLALIN
                 p_DelegateUpdateProgressBar(m_Progress = 15);
             }
 
-            int checkWS = -1;
+            int webserviceVersion = -1;
 
             try
             {
                 if (checkWsStatus(main.ipAddress))
                 {
-                    checkWS = getWsVersion(main.ipAddress);
+                    webserviceVersion = getWsVersion(main.ipAddress);
                 }
             }
             catch (Exception ex)
@@ -797,7 +797,7 @@ namespace MelviVik.TALLALIN
             {
                 xdi.OpenDocument();
                 xdi.LoadDeviceInfo();
-                xdi.p_webserviceVersion = checkWS.ToString();
+                xdi.p_webserviceVersion = webserviceVersion.ToString();
                 if (!ShowMessageBoxes)
                 {
                     LogMe("Loaded device parameters " +
@@ -1203,7 +1203,7 @@ namespace MelviVik.TALLALIN
                     else if (updateImage.imageType == UpdateImageType.GARRALIA340_RND)
                     {
                         p_DelegateUpdateStatus(("Installing " + updateImage.imageTypeDisplayName + " (v" + updateImage.version + ")."));
-                        if (!GARRALIA340DeviceUdpdate(updateImage))
+                        if (!GARRALIA340DeviceUpdate(updateImage))
                         {
                             throw new Exception("Error Installing " + updateImage.imageTypeDisplayName + ", aborting update process.");
                         }
@@ -1229,8 +1229,6 @@ namespace MelviVik.TALLALIN
 
             if (main.ipAddress == string.Empty)
                 return false;
-
-            string _ipAddress = main.ipAddress;
 
             for (int i = 1; i <= noOfTests; i++)
             {
@@ -1317,7 +1315,7 @@ namespace MelviVik.TALLALIN
             FileStream fs1 = new FileStream(file1, FileMode.Open);
             FileStream fs2 = new FileStream(file2, FileMode.Open);
 
-            // Kontrollerar filens l√§ngd
+            // Kontrollerar filens längd
             if (fs1.Length != fs2.Length)
             {
                 fs1.Close();
@@ -1493,7 +1491,6 @@ namespace MelviVik.TALLALIN
             try
             {
 
-                WebClient client = new WebClient();
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi", ipAddress));
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
@@ -1516,7 +1513,6 @@ namespace MelviVik.TALLALIN
         public int getWsVersion(string ipAddress)
         {
             int retVal = -1;
-            WebClient client = new WebClient();
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi?action=getversion", ipAddress));
             using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
             {
