@@ -53,8 +53,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 		private const byte TYPE_EEPROMWRITEDATA                  = 0x72;
 		private const byte TYPE_EEPROMWRITEDATAREPLY             = 0x73;
 
-		private const byte TYPE_DS2438IDREADREQUEST              = 0x74;
-		private const byte TYPE_DS2438IDREADREPLY                = 0x75;
+		private const byte TYPE_DS2431IDREADREQUEST              = 0x74;
+		private const byte TYPE_DS2431IDREADREPLY                = 0x75;
 
 		private const byte TYPE_KEYSIZEUPLOADREQUEST             = 0x76;
 		private const byte TYPE_KEYSIZEUPLOADREPLY               = 0x77;
@@ -544,7 +544,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			message[0] = 0x02; // stx
 			message[1] = (byte)((length >> 8) & 0xFF); // length msb
 			message[2] = (byte)(length & 0xFF); // Length lsb
-			message[3] = TYPE_DS2438IDREADREQUEST; // Type of message
+			message[3] = TYPE_DS2431IDREADREQUEST; // Type of message
 			message[4] = 0x00;
 			message[5] = 0x03;
 
@@ -563,7 +563,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			if (data[0] != 0x02) return -2; // stx
 			if (data[1] != 0x00) return -3; // length msb
 			if (data[2] != 0x0E) return -4; // lenght lsb
-			if (data[3] != TYPE_DS2438IDREADREPLY) return -5; // type Upload request ack
+			if (data[3] != TYPE_DS2431IDREADREPLY) return -5; // type Upload request ack
 			if (data[4] != 0x00) return -6; // ack
 
 			// Identiy

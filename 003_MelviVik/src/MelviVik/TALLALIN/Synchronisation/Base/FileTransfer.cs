@@ -334,7 +334,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 		private void UploadFile(string localFile, string remoteFile)
 		{
 			byte[] temp = new byte[100];
-			// Receive tostay timeout
+			// Receive timeout
 			client.ReceiveTimeout = 100;
 			int replylength;
 			string st;
@@ -480,13 +480,13 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 		private void DownloadFile(string localFile, string remoteFile)
 		{
 			byte[] temp = new byte[100];
-			// Receive tostay timeout
+			// Receive timeout
 			client.ReceiveTimeout = 500;
 			int replylength;
 			string st;
 
 			// Create the local file
-			Stream reader = null;
+			Stream writer = null;
 
 			try
 			{
@@ -496,12 +496,12 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 					// remove the file.
 					System.IO.File.Delete(localFile);
 				}
-				reader = System.IO.File.Create(localFile);
+				writer = System.IO.File.Create(localFile);
 			}
 			catch (Exception e)
 			{
-				if (reader != null)
-					reader.Close();
+				if (writer != null)
+					writer.Close();
 				st= "A Exception occured trying to create file " + localFile + "\r\n" + e.Message;
 				ReportProcessInfo(st);
 				throw new Exception(st);
@@ -592,7 +592,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 							st = "socket error/closed\r\n";
 							throw new Exception(localFile + st);
 						}
-						reader.Write(datafile, 0, replylength);
+						writer.Write(datafile, 0, replylength);
 
 						pos += replylength;
 
@@ -618,8 +618,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 				}
 				finally
 				{
-					if (reader != null)
-						reader.Close();
+					if (writer != null)
+						writer.Close();
 				}
 				st = "received file successfully.";
 				ReportProcessInfo(st);
@@ -631,8 +631,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			}
 			finally
 			{
-				if(reader != null)
-					reader.Close();
+				if(writer != null)
+					writer.Close();
 			}
 		}
 
@@ -643,7 +643,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 		public void StopProcess(string processname)
 		{
 			byte[] temp = new byte[100];
-			// Receive tostay timeout
+			// Receive timeout
 			client.ReceiveTimeout = 100;
 
 			try
@@ -707,10 +707,10 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 		/// Copy a file on the GARRALIA remote file system.
 		/// </summary>
 		/// <exception cref="SocketException"/>
-		public void CopyFile(string old_targetname, string new_targetname)
+		public void CopyFile(string sourceFile, string targetFile)
 		{
 			byte[] temp = new byte[100];
-			// Receive tostay timeout
+			// Receive timeout
 			client.ReceiveTimeout = 100;
 
 			try
@@ -741,7 +741,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 				}
 
 				// Send name of source file
-				m_tm.CreateSourceFileMessage(old_targetname, ref temp, out replylength);
+				m_tm.CreateSourceFileMessage(sourceFile, ref temp, out replylength);
 				client.Send(temp, replylength, 0);
 
 				// Receive ack of source name
@@ -763,7 +763,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 				}
 
 				// Send name of target file
-				m_tm.CreateTargetFileMessage(new_targetname, ref temp, out replylength);
+				m_tm.CreateTargetFileMessage(targetFile, ref temp, out replylength);
 				client.Send(temp, replylength, 0);
 
 				// Received ack of target name
@@ -827,7 +827,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 		public void RunCommand(string command)
 		{
 			byte[] temp = new byte[100];
-			// Receive tostay timeout
+			// Receive timeout
 			client.ReceiveTimeout = 100;
 
 			try
@@ -898,7 +898,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			{
 				Log.Instance.LogMsg("SetTimeDate: opening connection to " + m_ipAddress, Log.Level.DEBUG);
 				OpenConnection(m_ipAddress);
-				// Receive tostay timeout
+				// Receive timeout
 				client.ReceiveTimeout = 100;
 
 				// Send set time message
@@ -951,7 +951,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			
 			OpenConnection(m_ipAddress);
 			
-			// Receive tostay timeout
+			// Receive timeout
 			client.ReceiveTimeout = 100;
 
 			try

@@ -347,21 +347,21 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
 		public void CreateFileSizeMessage(string filename, ref byte[] message, out int length, out long filesize)
 		{
-			System.IO.FileInfo control = new System.IO.FileInfo(filename);
+			System.IO.FileInfo fileInfo = new System.IO.FileInfo(filename);
 
 			length = 13;
 			message[0] = 0x2;
 			message[1] = (byte)(length >> 8 & 0xff);
 			message[2] = (byte)(length & 0xff);
 			message[3] = 18;
-			filesize = control.Length;
+			filesize = fileInfo.Length;
 			int i = 0;
 			for (; i < 8; i++)
 			{
 				message[4 + i] = (byte)(filesize & 0xffL);
 				filesize /= 0x100L;
 			}
-			filesize = control.Length;
+			filesize = fileInfo.Length;
 			message[4 + i] = 0x3;
 		}
 
@@ -732,21 +732,18 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			return 0;
 		}
 
-		public void CreateRunCmdMessage(string procesname, ref byte[] message, out int length)
+		public void CreateRunCmdMessage(string command, ref byte[] message, out int length)
 		{
-			char[] processbytes = new char[procesname.Length];
+			length = command.Length + 5;
 
-			length = procesname.Length + 5;
-
-			processbytes = procesname.ToCharArray();
 			message[0] = 0x2;
 			message[1] = (byte)(length >> 8 & 0xff);
 			message[2] = (byte)(length & 0xff);
 			message[3] = 82;
 			int i = 0;
-			for (; i < procesname.Length; i++)
+			for (; i < command.Length; i++)
 			{
-				message[4 + i] = (byte)procesname[i];
+				message[4 + i] = (byte)command[i];
 			}
 			message[4 + i] = 0x3;
 

@@ -25,8 +25,8 @@ namespace MisaRel.Communication.TALLALIN.Base
         private const byte TYPE_EEPROMWRITEDATA =       (byte)0x72;
         private const byte TYPE_EEPROMWRITEDATAREPLY =  (byte)0x73;
 
-        private const byte TYPE_DS2438IDREADREQUEST =   (byte)0x74;
-        private const byte TYPE_DS2438IDREADREPLY =     (byte)0x75;
+        private const byte TYPE_DS2431IDREADREQUEST =   (byte)0x74;
+        private const byte TYPE_DS2431IDREADREPLY =     (byte)0x75;
 
         private const byte TYPE_KEYSIZEUPLOADREQUEST = (byte)0x76;
         private const byte TYPE_KEYSIZEUPLOADREPLY = (byte)0x77;
@@ -574,7 +574,7 @@ namespace MisaRel.Communication.TALLALIN.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xFF);
             message[2] = (byte)((length) & 0xFF); ;
-            message[3] = TYPE_DS2438IDREADREQUEST;
+            message[3] = TYPE_DS2431IDREADREQUEST;
             message[4] = 0x00;
             message[5] = 0x03;
         }
@@ -596,7 +596,7 @@ namespace MisaRel.Communication.TALLALIN.Base
                 return -3;
             if (data[2] != 0x0e)
                 return -4;
-            if (data[3] != 0x75)
+            if (data[3] != TYPE_DS2431IDREADREPLY)
                 return -5;
             if (data[4] != 0x00)
                 return -6;
@@ -697,8 +697,8 @@ namespace MisaRel.Communication.TALLALIN.Base
                 return -1;
             if (data[0] != 0x02)
                 return -2;
-            byte length1 = (byte)data[1];
-            byte length2 = (byte)data[2];
+            byte length1 = data[1];
+            byte length2 = data[2];
             if (data[3] != TYPE_EEPROMREADDATAREPLY)
                 return -5;
             if (data[size - 1] != 0x03)
@@ -875,8 +875,8 @@ namespace MisaRel.Communication.TALLALIN.Base
                 return -1;
             if (data[0] != 0x02)
                 return -2;
-            byte length1 = (byte)data[1];
-            byte length2 = (byte)data[2];
+            byte length1 = data[1];
+            byte length2 = data[2];
             if (data[3] != TYPE_KEYUPLOADREPLY)
                 return -5;
             if (data[size - 1] != 0x03)
@@ -926,7 +926,7 @@ namespace MisaRel.Communication.TALLALIN.Base
                 return -3;
             if (data[2] != 0x0A)
                 return -4;
-            if (data[3] != 0x55)
+            if (data[3] != TYPE_DS18B20READREPLY)
                 return -5;
             if (data[4] != 0x00)
                 return -5;

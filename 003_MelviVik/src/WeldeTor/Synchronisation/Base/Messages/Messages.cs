@@ -12,8 +12,8 @@ namespace WeldeTor.Synchronisation.Base.Messages
         private const byte TYPE_EEPROMWRITEREQUESTACK = 113;
         private const byte TYPE_EEPROMWRITEDATA = 114;
         private const byte TYPE_EEPROMWRITEDATAREPLY = 115;
-        private const byte TYPE_DS2438IDREADREQUEST = 116;
-        private const byte TYPE_DS2438IDREADREPLY = 117;
+        private const byte TYPE_DS2431IDREADREQUEST = 116;
+        private const byte TYPE_DS2431IDREADREPLY = 117;
 
         public void CreateCopyCmdMessage(ref byte[] message, out int length)
         {
@@ -729,7 +729,7 @@ namespace WeldeTor.Synchronisation.Base.Messages
             message[0] = 2;
             message[1] = (byte)((length >> 8) & 0xFF);
             message[2] = (byte)((length) & 0xFF);
-            message[3] = TYPE_DS2438IDREADREQUEST;
+            message[3] = TYPE_DS2431IDREADREQUEST;
             message[4] = 0;
             message[5] = 3;
         }
@@ -759,7 +759,7 @@ namespace WeldeTor.Synchronisation.Base.Messages
                 return -4;
             }
 
-            if (data[3] != TYPE_DS2438IDREADREPLY)
+            if (data[3] != TYPE_DS2431IDREADREPLY)
             {
                 return -5;
             }
