@@ -219,15 +219,4 @@ namespace FSM.DotNetSSH
             }
         }
     }
-
-    namespace java.lang
-    {
-        public static class Thread
-        {
-            public static void Sleep(int milliseconds)
-            {
-                System.Threading.Thread.Sleep(milliseconds);
-            }
-        }
-    }
 }

@@ -42,7 +42,7 @@ namespace MelviVik
         private PortState m_PortState;
         private List<byte> m_sensorID;
         private UpdateChecker checkerUpdate;
-        private bool authorizedAccessPort = false;
+        private bool unauthorizedAccessPort = false;
 
         #region Accesseurs
 
@@ -58,7 +58,7 @@ namespace MelviVik
 
         public bool UnauthorizedAccessPortCom
         {
-            get { return this.authorizedAccessPort; }
+            get { return this.unauthorizedAccessPort; }
         }
 
         public bool OldDevice
@@ -110,7 +110,7 @@ namespace MelviVik
             }
             else
             {
-                this.authorizedAccessPort = this.m_rs232.unAuthorizedAccess;
+                this.unauthorizedAccessPort = this.m_rs232.unAuthorizedAccess;
                 return status;
             }
         }
@@ -339,7 +339,7 @@ namespace MelviVik
             if (DevicePresent == false)
             {
                 this.m_rs232.sendText("1");
-                FSM.DotNetSSH.java.lang.Thread.Sleep(500);
+                Thread.Sleep(500);
                 string result = this.m_rs232.readText();
                 if(result.Contains("SUCCESS"))
                 {
@@ -360,7 +360,6 @@ namespace MelviVik
 
         public void SetAmplification(int amp)
         {
-            string Valueamp = amp.ToString();
             byte cmd = 0xB7;
             byte[] data = new byte[GARRALIA_SERIAL_DATA_SIZE];
             data[0] = (byte)amp;
@@ -629,13 +628,13 @@ namespace MelviVik
             return true;
         }
 
-        private void UpdateProgressBar(string msg, int valueProsgress)
+        private void UpdateProgressBar(string msg, int progressValue)
         {
             try
             {
                 if (this.checkerUpdate != null)
                 {
-                    checkerUpdate.ChangeProgressBar(msg, valueProsgress);
+                    checkerUpdate.ChangeProgressBar(msg, progressValue);
                 }
             }
             catch (Exception)
@@ -658,7 +657,7 @@ namespace MelviVik
             byte[] nbbytes = new byte[2];
 
             ack_data[0] = 0; ack_data[1] = 0; ack_data[2] = 0;
-            int valueProgressBar = 0;
+            int blockCount = 0;
 
             for (long pos = 0; pos < fs.Length; pos += 512)
             {
@@ -699,10 +698,10 @@ namespace MelviVik
 
                 if (valueProgressbar != 0)
                 {
-                    valueProgressBar++;
-                    if (valueProgressBar >= 3)
+                    blockCount++;
+                    if (blockCount >= 3)
                     {
-                        valueProgressBar = 0;
+                        blockCount = 0;
                         if (loadFirmware)
                         {
                             if (valueProgressbar <= 98)

@@ -7,7 +7,7 @@ namespace MelviVik
 {
     public partial class UpdateChecker
     {
-        #region Const Strings
+        #region Constants
         private const int CURRENT_CENTURY = 2000;
         private const int OLD_FIRMWARE_VERSION = 400;
         private const int OLD_UPDATE_FIRMWARE_VERSION = 480;

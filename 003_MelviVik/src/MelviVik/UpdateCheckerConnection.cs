@@ -201,7 +201,7 @@ namespace MelviVik
             { }
         }
 
-        public void IsConnected()
+        public void PollConnection()
         {
             while (uc.CloseForm == false)
             {
@@ -302,7 +302,7 @@ namespace MelviVik
                 }
                 if (!threadIsStart)
                 {
-                    Thread checkConnection = new Thread(IsConnected) { IsBackground = true };
+                    Thread checkConnection = new Thread(PollConnection) { IsBackground = true };
                     checkConnection.Start();
                 }
             }
@@ -322,12 +322,12 @@ namespace MelviVik
             {
                 listPortCom = new List<string>((RS232.ListComPort));
 
-                bool foud = false;
-                for (int i = 0; i < listPortCom.Count && !foud; i++)
+                bool found = false;
+                for (int i = 0; i < listPortCom.Count && !found; i++)
                 {
                     if (listPortCom[i] == portCom)
                     {
-                        foud = true;
+                        found = true;
                         result = i;
                     }
                 }
@@ -345,14 +345,14 @@ namespace MelviVik
             Console.WriteLine("GARRALIA Device identification");
 
 
-            int value = -1;
+            int savedPortIndex = -1;
             if (Settings.Default.Input_CheckerCOMPort_DefaultValue != "")
             {
-                value = FindStringInList(Settings.Default.Input_CheckerCOMPort_DefaultValue);
+                savedPortIndex = FindStringInList(Settings.Default.Input_CheckerCOMPort_DefaultValue);
             }
-            if (value > -1)
+            if (savedPortIndex > -1)
             {
-                port = value;
+                port = savedPortIndex;
                 find = CheckerFindPortCom(Settings.Default.Input_CheckerCOMPort_DefaultValue);
             }
             if (!find)

@@ -7,8 +7,7 @@ namespace MelviVik
     {
         private bool TestNetworkConnection()
         {
-            var IsConnectedToNetwork = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();       
-            return IsConnectedToNetwork;
+            return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
         }
 
         /// <summary>
@@ -16,8 +15,8 @@ namespace MelviVik
         /// </summary>
         private void SetProgressBar()
         {
-            System.Threading.Thread.Sleep(CURRENT_CENTURY);
-            ChangeProgressBar("", 00);
+            System.Threading.Thread.Sleep(2000);
+            ChangeProgressBar("", 0);
             online = null;
         }
     }

@@ -8,7 +8,7 @@ namespace MelviVik
 {
     public partial class UpdateChecker
     {
-        #region Lock Up Methods
+        #region Lookup Methods
 
         private void LookupPCBInfo()
         {

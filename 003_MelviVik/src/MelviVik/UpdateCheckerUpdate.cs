@@ -18,10 +18,10 @@ namespace MelviVik
         {
             try
             {
-                var checkerFileRegex = "checker-";
+                var checkerFilePrefix = "checker-";
                 ChangeProgressBar("Update in progress... Please wait!", 8);
 
-                var filePaths = Directory.GetFiles(updateImageLocalPath, checkerFileRegex + "*.bin");
+                var filePaths = Directory.GetFiles(updateImageLocalPath, checkerFilePrefix + "*.bin");
 
                 if (filePaths != null && filePaths.Length > 0)
                 {
@@ -31,7 +31,7 @@ namespace MelviVik
                         if (filePaths[i].Length >= filePaths[index].Length)
                             index = i;
 
-                    lastFileParDir = filePaths[index].LastIndexOf(Path.DirectorySeparatorChar + checkerFileRegex);
+                    lastFileParDir = filePaths[index].LastIndexOf(Path.DirectorySeparatorChar + checkerFilePrefix);
                     string fileChecker = filePaths[index].Substring(lastFileParDir);
                     System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(fileChecker, @"\d+\.\d+\.\d+");
 
@@ -55,12 +55,12 @@ namespace MelviVik
         {
             try
             {
-                var checkerFileRegex = "checker-";
+                var checkerFilePrefix = "checker-";
 
                 if (updateImageLocalPath != string.Empty)
                 {
                     ChangeProgressBar("Update in progress... Please wait!", 11);
-                    int lastFileParDir = updateImageLocalPath.LastIndexOf(Path.DirectorySeparatorChar + checkerFileRegex);
+                    int lastFileParDir = updateImageLocalPath.LastIndexOf(Path.DirectorySeparatorChar + checkerFilePrefix);
                     string fileChecker = updateImageLocalPath.Substring(lastFileParDir);
                     System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(fileChecker, @"\d+\.\d+\.\d+");
 
@@ -89,10 +89,10 @@ namespace MelviVik
 
                     try
                     {
-                        Version wizVersion = new Version(strVersion);
+                        Version imageVersion = new Version(strVersion);
                         Version curVersion = new Version(currVersion.Contains(".") ? currVersion : currVersion + ".0"); // "0" (unknown) is 0.0
 
-                        UpdateAvailable = forceUpdate || wizVersion > curVersion;
+                        UpdateAvailable = forceUpdate || imageVersion > curVersion;
                     }
                     catch (OverflowException)
                     {
@@ -187,7 +187,7 @@ namespace MelviVik
 
                     m_checkerCommunication.Disable_EXT_EEPROM();
                     Thread.Sleep(200);
-                    result = (m_checkerCommunication.PortNameRS232 == portName) ? true : false;
+                    result = m_checkerCommunication.PortNameRS232 == portName;
                 }
             }
             catch (Exception)

@@ -56,8 +56,7 @@ namespace MelviVik
                     request.deviceInfo = m_deviceInfo;
 
                     request.requestingSoftwareInfo.softwareCode = GARRALIA.SharedClasses.Enums.SoftwareCode.Checker;
-                    var m_curVersion = MelviVik.Helpers.General.GetAppVersion();
-                    request.requestingSoftwareInfo.versionNo = m_curVersion;
+                    request.requestingSoftwareInfo.versionNo = MelviVik.Helpers.General.GetAppVersion();
 
                     request.updatingSoftwareInfo.softwareCode = GARRALIA.SharedClasses.Enums.SoftwareCode.Checker;
                     request.updatingSoftwareInfo.versionNo = 5;
