@@ -119,7 +119,7 @@ namespace MelviVik.SystemConfig
             ugProxySettings.Enabled = ucApplyProxySettings.Checked;
         }
         #endregion
-        #region Using Statement Swag
+        #region Windows Form Designer generated code
 
         protected override void Dispose(bool disposing)
         {

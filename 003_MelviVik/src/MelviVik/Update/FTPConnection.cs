@@ -175,7 +175,7 @@ namespace MelviVik.TALLALIN
         private void setProperties()
         { 
             //Set connection properties
-            ftp.Port = Convert.ToInt32("21");                    
+            ftp.Port = 21;                    
             ftp.Host = m_server;
 
             //Set data transfer properties for the FTP client
@@ -253,10 +253,10 @@ namespace MelviVik.TALLALIN
         #endregion
 
         //Constructor
-        public DownloadProgressChangedArgs(long BytesDownload, long TotleBytes)
+        public DownloadProgressChangedArgs(long BytesDownload, long TotalBytes)
         {
             _BytesDownload = BytesDownload;
-            _TotalBytes = TotleBytes;
+            _TotalBytes = TotalBytes;
         }
         #region Public properties
 
@@ -271,7 +271,7 @@ namespace MelviVik.TALLALIN
         /// <summary>
         /// The total bytes/lenth of the file to be downloaded.
         /// </summary>
-        public long TotleBytes
+        public long TotalBytes
         {
             get { return _TotalBytes; }
         }

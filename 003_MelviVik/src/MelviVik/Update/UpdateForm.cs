@@ -102,9 +102,9 @@ namespace MelviVik.Update
         /// <param name="value">Progres bar maximum value</param>
         public void UpdateProgressBar(int value)
         {
-            int percent = Convert.ToInt32(value);
+            int percent = value;
             progressBar.Value = percent;
-            m_Size = (long)ftp.p_Filesize;
+            m_Size = ftp.p_Filesize;
             m_Count = m_Size * value / 100;
 
             this.Text = percent.ToString() + "% Downloading ";
@@ -125,17 +125,17 @@ namespace MelviVik.Update
         /// <param name="e">Delegate custom object that contain all the progress bar required properties.</param>
         public void UpdateProgressBar_old(DownloadProgressChangedArgs e)
         {
-            progressBar.Maximum = Convert.ToInt32(e.TotleBytes);                    
+            progressBar.Maximum = Convert.ToInt32(e.TotalBytes);                    
             progressBar.Value = Convert.ToInt32(e.BytesDownloaded);
             m_Count = e.BytesDownloaded;
-            m_Size = e.TotleBytes;
+            m_Size = e.TotalBytes;
 
             int percent = Convert.ToInt32((Convert.ToInt64(
                                            progressBar.Value * 100)
-                                           / e.TotleBytes));
+                                           / e.TotalBytes));
             this.Text = percent.ToString() + "% Downloading ";
             lbl_DownloadStatus.Text = "Download Status: Downloaded " + GetFileSize(e.BytesDownloaded) + " out of "
-                                        + GetFileSize(e.TotleBytes) + " (" + percent.ToString() + "%)";
+                                        + GetFileSize(e.TotalBytes) + " (" + percent.ToString() + "%)";
             lbl_TransferRate.Text = "Transfer Rate: " + getTransferRate();
             lbl_TimeRemaining.Text = "Time Remaining: " + getTimeRemaining();
         }
@@ -323,16 +323,16 @@ namespace MelviVik.Update
             
             if (delta > 0)
                 //Ticks are 100 nanoseconds, so the Ticks Per Second is 10000000.0
-                rate = (m_Count * Convert.ToInt64(10000000)) / (delta);
+                rate = (m_Count * TimeSpan.TicksPerSecond) / (delta);
             if (rate > 0)
             {
                 if (rate > 1048576)
                 {
-                    return Convert.ToDouble(rate / 1048576.0).ToString("0.0") + " MBps";
+                    return (rate / 1048576.0).ToString("0.0") + " MBps";
                 }
                 else if (rate > 1000)
                 {
-                    return Convert.ToDouble(rate / 1024.0).ToString("0.0") + " KBps";
+                    return (rate / 1024.0).ToString("0.0") + " KBps";
                 }
                 else
                 {
@@ -354,7 +354,7 @@ namespace MelviVik.Update
             if (delta < 1)
                 return "";
 
-            long rate = (m_Count * Convert.ToInt64(10000000)) / (delta);
+            long rate = (m_Count * TimeSpan.TicksPerSecond) / (delta);
 
             if (rate < 1)
                 return "";

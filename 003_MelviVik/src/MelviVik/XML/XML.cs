@@ -8,7 +8,7 @@ using SingletonLogger.Logger;
 namespace MelviVik.XML
 {
     /// <summary>
-    /// Base class for reading url the Device Setup.xml device setup file.
+    /// Base class for reading and writing the program's XML files.
     /// </summary>
     public class XML
     {
@@ -315,8 +315,8 @@ namespace MelviVik.XML
                 // if the element is not yet present in the xml file
                 if (xmlElement == null)
                 {
-                    XmlElement xmlErrors = m_xmlDoc.CreateElement(elementName);
-                    xmlRoot.InsertAfter(xmlErrors, xmlRoot.LastChild);
+                    XmlElement newElement = m_xmlDoc.CreateElement(elementName);
+                    xmlRoot.InsertAfter(newElement, xmlRoot.LastChild);
                 }
                 xmlElement = xmlNode.SelectSingleNode(elementName);
                 WriteInElement(xmlElement, name, value);
@@ -345,9 +345,9 @@ namespace MelviVik.XML
                 // if the element is not yet present in the xml file
                 if (xmlNode == null)
                 {
-                    XmlElement xmlErrors = m_xmlDoc.CreateElement(elementName);
-                    xmlRoot.InsertAfter(xmlErrors, xmlRoot.LastChild);
-                    xmlNode = xmlErrors;
+                    XmlElement newElement = m_xmlDoc.CreateElement(elementName);
+                    xmlRoot.InsertAfter(newElement, xmlRoot.LastChild);
+                    xmlNode = newElement;
                 }
                 xmlNode.InnerXml = value;
 
