@@ -198,31 +198,25 @@ namespace MelviVik
 
         private void ReadWriteDataChecker(ref int valueProgressBar, OnlineMode online = null)
         {
-            try
-            {
-                Int64 devNo = 0;
-                Int32 pcbNo = 0;
-                Int32 batchNo = 0;
-                Int32 year = 0;
-                Int32 month = 0;
-                byte checkerType = 0;
-                int calibYear = 0, calibMonth = 0, calibDay = 0;
+            // an exception here reaches UpdateFirmwareInDevice, which reports the update as failed
+            Int64 devNo = 0;
+            Int32 pcbNo = 0;
+            Int32 batchNo = 0;
+            Int32 year = 0;
+            Int32 month = 0;
+            byte checkerType = 0;
+            int calibYear = 0, calibMonth = 0, calibDay = 0;
 
-                ChangeProgressBar("Update in progress... Please wait!", valueProgressBar++);
-                m_checkerCommunication.ReadAllData(ref devNo, ref pcbNo, ref batchNo,
-                                                    ref year, ref month, ref checkerType,
-                                                    ref calibYear, ref calibMonth, ref calibDay,
-                                                    m_oldFirmware);
-                m_oldFirmware = false;
-                ChangeProgressBar("Update in progress... Please wait!", valueProgressBar++);
-                m_checkerCommunication.WriteAllData(devNo, pcbNo, batchNo,
-                                                    year, month, checkerType, m_oldFirmware,
-                                                    calibYear, calibMonth, calibDay);
-            }
-            catch (Exception)
-            {
-                throw; // UpdateFirmwareInDevice reports the update as failed
-            }
+            ChangeProgressBar("Update in progress... Please wait!", valueProgressBar++);
+            m_checkerCommunication.ReadAllData(ref devNo, ref pcbNo, ref batchNo,
+                                                ref year, ref month, ref checkerType,
+                                                ref calibYear, ref calibMonth, ref calibDay,
+                                                m_oldFirmware);
+            m_oldFirmware = false;
+            ChangeProgressBar("Update in progress... Please wait!", valueProgressBar++);
+            m_checkerCommunication.WriteAllData(devNo, pcbNo, batchNo,
+                                                year, month, checkerType, m_oldFirmware,
+                                                calibYear, calibMonth, calibDay);
         }
         #endregion
     }
