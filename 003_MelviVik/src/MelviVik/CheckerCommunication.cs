@@ -591,13 +591,17 @@ namespace MelviVik
                 if (oldFirmware)
                 {
                     string AssemblyPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "GARRALIAChecker");
-                    FileStream fs = File.OpenRead(Path.Combine(AssemblyPath, "bootupdate.bin"));
-                    if (!this.LoadFile(fs, valueProgressbar))
-                        return false;
+                    using (FileStream fs = File.OpenRead(Path.Combine(AssemblyPath, "bootupdate.bin")))
+                    {
+                        if (!this.LoadFile(fs, valueProgressbar))
+                            return false;
+                    }
 
-                    fs = File.OpenRead(Path.Combine(AssemblyPath, "bootloader.bin"));
-                    if (!this.LoadFile(fs, valueProgressbar))
-                        return false;
+                    using (FileStream fs = File.OpenRead(Path.Combine(AssemblyPath, "bootloader.bin")))
+                    {
+                        if (!this.LoadFile(fs, valueProgressbar))
+                            return false;
+                    }
                 }
 
                 int ack = 1000;

@@ -42,6 +42,7 @@ namespace MelviVik
         {
             int ret = 0; 
 
+            unAuthorizedAccess = false;
             try
             {
                 _serial.Close();

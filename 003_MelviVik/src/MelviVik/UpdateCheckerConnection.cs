@@ -31,6 +31,7 @@ namespace MelviVik
             }
             catch (Exception)
             {
+                throw;
             }
         }
         public bool CheckerFindPortCom(string portName)

@@ -45,6 +45,7 @@ namespace MelviVik
             }
             catch (Exception)
             {
+                success = false;
             }
 
             return success;
@@ -74,6 +75,7 @@ namespace MelviVik
             }
             catch (Exception)
             {
+                success = false;
             }
             return success;
         }

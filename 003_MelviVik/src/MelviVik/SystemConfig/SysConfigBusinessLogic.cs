@@ -55,8 +55,14 @@ namespace MelviVik.SystemConfig
                     FileStream fs = null;
                     XmlSerializer xmlSer = new XmlSerializer(typeof(ProxySetting));
                     fs = new FileStream(BusinessLogic.p_ProxySettingFileName, FileMode.Open, FileAccess.Read);
-                    _proxySetting = (ProxySetting)xmlSer.Deserialize(fs);
-                    fs.Close();
+                    try
+                    {
+                        _proxySetting = (ProxySetting)xmlSer.Deserialize(fs);
+                    }
+                    finally
+                    {
+                        fs.Close();
+                    }
                 }
                 return _proxySetting;
             }
@@ -90,8 +96,14 @@ namespace MelviVik.SystemConfig
                     FileStream fs = null;
                     XmlSerializer xmlSer = new XmlSerializer(typeof(OptionsSetting));
                     fs = new FileStream(BusinessLogic.p_OptionsSettingFileName, FileMode.Open, FileAccess.Read);
-                    _optionsSetting = (OptionsSetting)xmlSer.Deserialize(fs);
-                    fs.Close();
+                    try
+                    {
+                        _optionsSetting = (OptionsSetting)xmlSer.Deserialize(fs);
+                    }
+                    finally
+                    {
+                        fs.Close();
+                    }
                 }
                 return _optionsSetting;
             }

@@ -420,6 +420,7 @@ namespace MelviVik.SystemConfig
             this.Name = "frmDefaultSettings";
             this.Text = "Default settings";
             this.Load += new EventHandler(this.frmDefaultSettings_Load);
+            this.KeyPreview = true;
             this.KeyDown += new KeyEventHandler(this.frmDefaultSettings_KeyDown);
             this.ultraTabPageControl1.ResumeLayout(false);
             ((ISupportInitialize)(this.ucApplyProxySettings)).EndInit();

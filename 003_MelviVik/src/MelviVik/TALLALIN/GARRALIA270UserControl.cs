@@ -148,6 +148,7 @@ namespace MelviVik.TALLALIN
             }
             catch (Exception)
             {
+                waitStartChecker = false;
             }
         }
 

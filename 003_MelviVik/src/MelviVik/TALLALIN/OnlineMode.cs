@@ -493,7 +493,7 @@ namespace MelviVik.TALLALIN
                                     {
                                         LogMe("", "z_msgUpdateCompleted", "z_capUpdateCompleted", Log.Level.DEBUG, MessageBoxIcon.Information);
                                     }
-                                    Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + _ipAddress, Log.Level.ERROR);
+                                    Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + _ipAddress, Log.Level.INFORMATION);
                                     XMLDeviceConnection xml = new XMLDeviceConnection();
                                     xml.StoreGARRALIA270IP(_ipAddress);
                                 }
@@ -576,6 +576,8 @@ namespace MelviVik.TALLALIN
             catch (Exception e)
             {
                 Log.Instance.LogMsg(e.Message, Log.Level.ERROR);
+                if (ssh.Connected)
+                    ssh.Close();
             }
             return returnValue;
         }
@@ -1230,6 +1232,9 @@ namespace MelviVik.TALLALIN
             if (main.ipAddress == string.Empty)
                 return false;
 
+            if (tf == null)
+                tf = new TransferForm(main.ipAddress, !m_ShowMessageBoxes, main.sshCp_OnTransferStart, main.sshCp_OnTransferProgress, main.sshCp_OnTransferEnd);
+
             for (int i = 1; i <= noOfTests; i++)
             {
                 string newfilename = "/home/garralia270app." + i.ToString().PadLeft(3, '0');
@@ -1312,27 +1317,28 @@ namespace MelviVik.TALLALIN
             int file1byte;
             int file2byte;
 
-            FileStream fs1 = new FileStream(file1, FileMode.Open);
-            FileStream fs2 = new FileStream(file2, FileMode.Open);
-
-            // Kontrollerar filens längd
-            if (fs1.Length != fs2.Length)
+            using (FileStream fs1 = new FileStream(file1, FileMode.Open))
+            using (FileStream fs2 = new FileStream(file2, FileMode.Open))
             {
+                // Kontrollerar filens längd
+                if (fs1.Length != fs2.Length)
+                {
+                    fs1.Close();
+                    fs2.Close();
+
+                    return false;
+                }
+
+                do
+                {
+                    file1byte = fs1.ReadByte();
+                    file2byte = fs2.ReadByte();
+                }
+                while ((file1byte == file2byte) && (file1byte != -1));
+
                 fs1.Close();
                 fs2.Close();
-
-                return false;
             }
-
-            do
-            {
-                file1byte = fs1.ReadByte();
-                file2byte = fs2.ReadByte();
-            }
-            while ((file1byte == file2byte) && (file1byte != -1));
-
-            fs1.Close();
-            fs2.Close();
 
             return ((file1byte - file2byte) == 0);
         }

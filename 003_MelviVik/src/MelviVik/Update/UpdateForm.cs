@@ -237,23 +237,24 @@ namespace MelviVik.Update
                             if (ftp.p_Abort)
                             {
                                 MessageBox.Show(_ResManager.GetString("String20", BLShared.CurrentUICulture), _ResManager.GetString("String9", BLShared.CurrentUICulture), MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                
+                                btn_Update.Enabled = true;
                                 return;
                             }								
                             if (i == maximumTries)
                             {
                                 MessageBox.Show(_ResManager.GetString("String11", BLShared.CurrentUICulture));// "Error while downloading!"
+                                btn_Update.Enabled = true;
                                 return;
                             }
                         }
 
-                    }
-                    //Update the update status msg
-                    lbl_UpdateStatus.Text = _ResManager.GetString("String12", BLShared.CurrentUICulture);//"Download MelviVik Setup complete!";
-                    lbl_UpdateStatus.Invalidate();
-                    Log.Instance.LogMsg("Download complete.", Log.Level.Information);
+                        //Update the update status msg
+                        lbl_UpdateStatus.Text = _ResManager.GetString("String12", BLShared.CurrentUICulture);//"Download MelviVik Setup complete!";
+                        lbl_UpdateStatus.Invalidate();
+                        Log.Instance.LogMsg("Download complete.", Log.Level.Information);
 
-                    MessageBox.Show(_ResManager.GetString("String13", BLShared.CurrentUICulture));//"Download Complete, install on exit of the application.");                    
+                        MessageBox.Show(_ResManager.GetString("String13", BLShared.CurrentUICulture));//"Download Complete, install on exit of the application.");                    
+                    }
 
                     if (File.Exists(m_UpdateImageFile))
                     {
@@ -293,10 +294,11 @@ namespace MelviVik.Update
             catch(Exception ex)
             {
                 lbl_UpdateStatus.Text = _ResManager.GetString("String19", BLShared.CurrentUICulture); //"Error during the update process!";
-                Log.Instance.LogMsg("Error during the update process: " + ex.Message, Log.Level.Information);
+                Log.Instance.LogMsg("Error during the update process: " + ex.Message, Log.Level.Error);
 
                 string caption = _ResManager.GetString("z_msgInternetProblem", BLShared.CurrentUICulture).Replace("\\n", "\n"); //Use Internet problems...
                 MessageBox.Show(ex.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                btn_Update.Enabled = true;
             }
         }
 

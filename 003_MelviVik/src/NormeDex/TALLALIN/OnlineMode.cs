@@ -276,14 +276,14 @@ namespace NormeDex.TALLALIN
                 
                 if (web.p_customerMsg != null && web.p_customerMsg != String.Empty) { MessageBox.Show(web.p_customerMsg, "Information"); }
 
-                Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + ipAddress, Log.Level.ERROR);
+                Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + ipAddress, Log.Level.INFORMATION);
                 XMLDeviceConnection deviceConnection = new XMLDeviceConnection();
                 deviceConnection.StoreGARRALIA270IP(ipAddress);
             }
             catch (Exception ex)
             {
                 p_DelegateUpdateStatus("Error during the update process.");
-                Log.Instance.LogMsg("Error during the update process: " + ex.Message, Log.Level.INFORMATION);
+                Log.Instance.LogMsg("Error during the update process: " + ex.Message, Log.Level.ERROR);
                 MessageBox.Show(ex.Message);
             }
         }

@@ -22,8 +22,9 @@ namespace GARRALIA.SharedClasses
             {
                 string keyName = string.Empty;
                 string keyValue = string.Empty;
-                var names =
-                    Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP").GetSubKeyNames()
+                IEnumerable<string> names;
+                using (RegistryKey ndpKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP"))
+                    names = ndpKey.GetSubKeyNames()
                         .Where(keyname => Regex.IsMatch(keyname, @"^v\d"));
                 foreach (string versionName in names)
                 {
@@ -33,11 +34,14 @@ namespace GARRALIA.SharedClasses
                             continue; 
                         case "v4":
                             keyName = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + versionName;
-                            string[] subKeyNames = Registry.LocalMachine.OpenSubKey(keyName).GetSubKeyNames();
+                            string[] subKeyNames;
+                            using (RegistryKey versionKey = Registry.LocalMachine.OpenSubKey(keyName))
+                                subKeyNames = versionKey.GetSubKeyNames();
                             foreach (string subKeyName in subKeyNames)
                             {
                                 keyName = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + versionName + @"\" + subKeyName;
-                                keyValue = Registry.LocalMachine.OpenSubKey(keyName).GetValue("Version").ToString();
+                                using (RegistryKey subKey = Registry.LocalMachine.OpenSubKey(keyName))
+                                    keyValue = subKey.GetValue("Version").ToString();
                                 keyValue = string.Format("{0} ({1})", keyValue, subKeyName);
                                 retVal.Add(keyValue); 
                             }
@@ -49,7 +53,8 @@ namespace GARRALIA.SharedClasses
                             try
                             {
                                 keyName = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + versionName;
-                                keyValue = Registry.LocalMachine.OpenSubKey(keyName).GetValue("Version").ToString();
+                                using (RegistryKey versionKey = Registry.LocalMachine.OpenSubKey(keyName))
+                                    keyValue = versionKey.GetValue("Version").ToString();
                                 retVal.Add(keyValue);
                             }
                             catch (Exception)

@@ -111,7 +111,7 @@ namespace GARRALIA.SharedClasses
         {
             get
             {
-                if (m_Region == string.Empty)
+                if (string.IsNullOrEmpty(m_Region))
                     return m_Country;
 
                 return m_Region + "," + m_Country;
@@ -122,7 +122,7 @@ namespace GARRALIA.SharedClasses
         {
             get
             {
-                if (m_AddressLine2 == string.Empty)
+                if (string.IsNullOrEmpty(m_AddressLine2))
                     return m_AddressLine1;
 
                 return m_AddressLine1 + System.Environment.NewLine + m_AddressLine2;

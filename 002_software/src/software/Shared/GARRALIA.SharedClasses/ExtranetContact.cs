@@ -48,9 +48,10 @@ namespace GARRALIA.SharedClasses
                 m_User.Id = System.Convert.ToInt32(user.Attributes.GetNamedItem("id").Value);
                 m_User.Username = user.Attributes.GetNamedItem("username").Value;
                 m_User.UserGroup = (ExtranetUserGroup)System.Convert.ToInt32(user.Attributes.GetNamedItem("group_id").Value);
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         #endregion

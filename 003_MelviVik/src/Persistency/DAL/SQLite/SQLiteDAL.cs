@@ -118,9 +118,11 @@ namespace Persistency.DAL.SQLite
 
             try
             {
-                DbCommand newCommand = m_sqlite_conn.CreateCommand();
-                newCommand.CommandText = qry;
-                newCommand.ExecuteNonQuery();
+                using (DbCommand newCommand = m_sqlite_conn.CreateCommand())
+                {
+                    newCommand.CommandText = qry;
+                    newCommand.ExecuteNonQuery();
+                }
             }
             catch (SQLiteException ex)
             {
@@ -165,19 +167,21 @@ namespace Persistency.DAL.SQLite
 
             try
             {
-                SQLiteCommand newCommand = m_sqlite_conn.CreateCommand();
-                newCommand.CommandText = qry;
-                newCommand.ExecuteNonQuery();
-                newCommand.CommandText = "SELECT last_insert_rowid();";
-
-                var reader = newCommand.ExecuteReader();
-
-                while (reader.Read())
+                using (SQLiteCommand newCommand = m_sqlite_conn.CreateCommand())
                 {
-                    latest_id = Convert.ToInt32(reader[0]);
-                }
+                    newCommand.CommandText = qry;
+                    newCommand.ExecuteNonQuery();
+                    newCommand.CommandText = "SELECT last_insert_rowid();";
 
-                reader.Close();
+                    var reader = newCommand.ExecuteReader();
+
+                    while (reader.Read())
+                    {
+                        latest_id = Convert.ToInt32(reader[0]);
+                    }
+
+                    reader.Close();
+                }
 
             }
             catch (SQLiteException ex)

@@ -847,7 +847,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 			if (data[1] != 0x00) return -3; // length msb
 			if (data[2] != 0x0A) return -4; // lenght lsb
 			if (data[3] != TYPE_DS18B20READREPLY) return -5; // type Upload request repl			
-			if (data[4] != 0x00) return -5; // ack
+			if (data[4] != 0x00) return -6; // ack
 			float t = BitConverter.ToSingle(data, 5);
 			// Now comes the EOT
 			if (data[9] != 0x03) return -7;

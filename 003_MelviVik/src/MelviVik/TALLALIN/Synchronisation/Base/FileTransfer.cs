@@ -277,6 +277,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
 		private void OpenConnection(string ipAddress)
 		{
+			if (client != null)
+				client.Close(); // a retry after a failed action
 			client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			Log.Instance.LogMsg("Connecting..", Log.Level.DEBUG);
 			// Connect to the remote host

@@ -929,7 +929,7 @@ namespace MisaRel.Communication.TALLALIN.Base
             if (data[3] != TYPE_DS18B20READREPLY)
                 return -5;
             if (data[4] != 0x00)
-                return -5;
+                return -6;
 
             float value = System.BitConverter.ToSingle(data, 5);
 

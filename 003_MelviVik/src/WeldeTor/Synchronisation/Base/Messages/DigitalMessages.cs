@@ -963,7 +963,7 @@ namespace WeldeTor.Synchronisation.Base.Messages
             if (data[3] != TYPE_DS18B20READREPLY)
                 return -5;
             if (data[4] != 0)
-                return -5;
+                return -6;
 
             float val = BitConverter.ToSingle(data, 5);
 
