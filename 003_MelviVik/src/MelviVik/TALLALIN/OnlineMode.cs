@@ -1323,9 +1323,6 @@ namespace MelviVik.TALLALIN
                 // Kontrollerar filens längd
                 if (fs1.Length != fs2.Length)
                 {
-                    fs1.Close();
-                    fs2.Close();
-
                     return false;
                 }
 
@@ -1335,9 +1332,6 @@ namespace MelviVik.TALLALIN
                     file2byte = fs2.ReadByte();
                 }
                 while ((file1byte == file2byte) && (file1byte != -1));
-
-                fs1.Close();
-                fs2.Close();
             }
 
             return ((file1byte - file2byte) == 0);

@@ -277,8 +277,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
 		private void OpenConnection(string ipAddress)
 		{
-			if (client != null)
-				client.Close(); // a retry after a failed action
+			CloseConnection(); // a retry after a failed action finds its socket still open
 			client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			Log.Instance.LogMsg("Connecting..", Log.Level.DEBUG);
 			// Connect to the remote host
